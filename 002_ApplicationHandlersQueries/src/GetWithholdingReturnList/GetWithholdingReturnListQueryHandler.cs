@@ -1,0 +1,90 @@
+using Application.Abstractions.Authentication.Custom;
+using Application.Abstractions.EntityRepositories.Month;
+using Application.Abstractions.EntityRepositories.Returns;
+using Application.Abstractions.EntityRepositories.Users;
+using Application.Abstractions.Messaging;
+using Application.Handlers.Queries.GetWithHoldingeturnSummary;
+using Application.Helper;
+using Application.Models.Withholding;
+using EmailSenderUtility.ErrorHandler;
+using ErrorOr;
+using Microsoft.AspNetCore.Http;
+
+using Microsoft.Extensions.Logging;
+
+namespace Application.Handlers.Queries.GetWithholdingReturnList;
+
+internal class GetWithholdingReturnListQueryHandler : IQueryHandler<GetWithholdingReturnListQuery, Response<IQueryable<WithholdingResponse>>>
+{
+    private readonly ILogger<GetWithholdingReturnListQueryHandler> _logger;
+    private readonly IWithholdingReturnRepository _withholdingReturnRepository;
+    private readonly IUserContext _userContext;
+    private readonly IUserRespository _userRespository;
+    private readonly IMonthsRepository _monthsRepository;
+
+    public GetWithholdingReturnListQueryHandler(
+        ILogger<GetWithholdingReturnListQueryHandler> logger, 
+        IWithholdingReturnRepository withholdingReturnRepository,
+        IUserContext userContext,
+        IUserRespository userRespository,
+        IMonthsRepository monthsRepository)
+    {
+        _logger = logger;
+        _withholdingReturnRepository = withholdingReturnRepository;
+        _userContext = userContext;
+        _userRespository = userRespository;
+        _monthsRepository = monthsRepository;
+    }
+    public async Task<ErrorOr<Response<IQueryable<WithholdingResponse>>>> Handle(GetWithholdingReturnListQuery request, CancellationToken cancellationToken)
+    {
+        // Check user id was supplied
+        if (request.taxAgentId == null && !request.taxAgentId.HasValue)
+        {
+            return Error.Invalid("WithholdingReturn.TaxAgentId", "No Tax Agent was supplied");
+        }
+
+        // Check month Id was supplied
+        if (request.monthId == null)
+        {
+            return Error.Validation("WithholdingReturn.MonthId", "No month was supplied.");
+        }
+
+        try
+        {
+            var user = await _userRespository.GetByIdAsync(request.taxAgentId.Value);
+
+            if (user == null)
+            {
+                return Error.NotFound("WithholdingReturn.FindUser", "No TaxAgent found");
+            }
+
+            List<WithholdingResponse> listx = [];
+            if (request.FilterByFileUploaded == null || request.FilterByTaxRelief == null)
+            {
+                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
+
+            }
+            else if (request.FilterByFileUploaded.Value == false)
+            {
+                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
+            }
+            else if (request.FilterByFileUploaded.Value == true)
+            {
+                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
+         
+            }
+            else
+            {
+                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value);
+        
+            }
+
+            return Response<IQueryable<WithholdingResponse>>.Success(listx.AsQueryable());
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, ex.Message);
+            return Error.Failure(ex.Message, ex.Message);
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Commands.ImportMonthlyReturns;
+using Application.Helper;
+using Application.Models;
+using ErrorOr;
+using MediatR;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Routing;
+using Newtonsoft.Json;
+using SharedKernel;
+using Web.Api.Extensions;
+using Web.Api.OpenApi;
+
+namespace Web.Api.Endpoints.Employer;
+
+public sealed class ImportMonthlyReturns : IEndpoint
+{
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        var apiVersionSet = app.NewApiVersionSet()
+            .HasApiVersion(new Asp.Versioning.ApiVersion(1))
+            .Build();
+
+        app
+            .MapPost("api/v{version:apiVersion}/import-monthly-return", async (HttpRequest request, ISender sender, CancellationToken cancellationToken) =>
+            {
+                var file = request.Form.Files[0];
+                var attachedFile = request.Form.Files;
+
+                var selectedFormTaxYear = request.Headers["selectedReturnParameters"].ToString();
+                var selectedFormTaxYears = JsonConvert.DeserializeObject<SelectedReturnParametersDto>(selectedFormTaxYear);
+
+                if (selectedFormTaxYears is null)
+                    return CustomResults.Problem((ErrorOr<Success>)SharedKernel.Errors.Common.Validation(string.Empty, "Invalid parameter, kindly try again later."));
+
+                var command = new ImportMonthlyReturnsCommand
+                {
+                    File = file,
+                    AttachedFiles = attachedFile,
+                    TaxYear =  selectedFormTaxYears.TaxYear,
+                    processingStage = selectedFormTaxYears.ProcessingStage,
+                    PayerUtin = selectedFormTaxYears.PayerUtin
+                };
+
+                var result = await sender.Send(command, cancellationToken);
+
+                return result.MatchWithValue(
+                       data => Results.Ok(data),
+                       _ => result.Problem());
+            }).Produces(200)
+            .ProducesProblem(400)
+            .ProducesProblem(500)
+             .WithName("ImportMonthlyReturn")
+            .WithTags(nameof(Returns))
+                .RequireAuthorization()
+             .WithApiVersionSet(apiVersionSet)
+            .MapToApiVersion(1);
+    }
+}

@@ -1,0 +1,45 @@
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Commands.AnnualReturn.SubmitEmployerDataForm;
+using Application.Handlers.Commands.Employees.Company.AddCompany;
+using Application.Handlers.Commands.Employees.Employer.AddEmployee;
+using Application.Handlers.Commands.ExcelUploadApproval.EmployerAnnualReturnUploadApproval;
+using Application.Handlers.Queries.DataForm.GetDataForm;
+using Application.Helper;
+using Application.Models;
+using MediatR;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Routing;
+using Web.Api.Extensions;
+using Web.Api.OpenApi;
+
+namespace Web.Api.Endpoints.Employer;
+
+public sealed class SubmittedDataForm : IEndpoint
+{
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        var apiVersionSet = app.NewApiVersionSet()
+            .HasApiVersion(new Asp.Versioning.ApiVersion(1))
+            .Build();
+
+        app
+           .MapPost("api/v{version:apiVersion}/submit-employer-data-form", async ([FromBody] SubmitEmployerAnnualReturnCommand command, ISender sender, CancellationToken cancellationToken) =>
+           {
+               
+               var result = await sender.Send(command, cancellationToken);
+
+               return result.MatchWithValue(
+                      id => Results.Ok(id),
+                      _ => result.Problem());
+           }).Produces(200)
+           .ProducesProblem(400)
+           .ProducesProblem(500)
+            .WithName("SubmitEmployerAnnual")
+           .WithTags(nameof(Returns))
+               .RequireAuthorization()
+            .WithApiVersionSet(apiVersionSet)
+           .MapToApiVersion(1);
+    }
+}

@@ -1,0 +1,48 @@
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Queries.GetWithHoldingeturnSummary;
+using Application.Models;
+using Asp.Versioning.Conventions;
+using DevExtreme.AspNet.Data;
+using MediatR;
+using Microsoft.AspNetCore.Mvc;
+using Web.Api.Extensions;
+
+namespace Web.Api.Endpoints.GetWithHoldingReturnSummary;
+public class GetWithHoldingReturnSummary : IEndpoint
+{
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        app.MapPost("api/v{version:apiVersion}/get-with-holding-return-summary", async ([FromBody] GetWithHoldingReturnRequestSummary request, ISender sender, CancellationToken cancellationToken) =>
+        {
+            GetWithHoldingReturnQuery query = new()
+            {
+                taxYear = request.taxYear,
+                isFinancial = request.isFinancial,
+                taxAgentUtin = request.taxAgentUtin
+            };
+            var result = await sender.Send(query, cancellationToken);
+            if (request.LoadOptions != null)
+            {
+                return result.MatchWithValue(
+            data => Results.Ok(DataSourceLoader.Load(data.Data, request.LoadOptions)),
+            _ => CustomResults.Problem(result)
+            );
+            }
+            else
+            {
+                return result.MatchWithValue(
+                      data => Results.Ok(data.Data),
+                      _ => CustomResults.Problem(result)
+                  );
+            }
+        })
+        .RequireAuthorization()
+        .WithName("WithholdingReturnSummary")
+        .WithTags("Returns")
+        .Produces(200)
+        .ProducesProblem(400)
+        .ProducesProblem(500)
+        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+        .MapToApiVersion(1);
+    }
+}

@@ -1,0 +1,32 @@
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Commands.Users.GetPassword;
+using MediatR;
+using SharedKernel;
+using Web.Api.Extensions;
+
+namespace Web.Api.Endpoints.Users;
+internal sealed class GenerateClientSecretKey : IEndpoint
+{
+
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        app
+            .MapPost("api/v{version:apiVersion}/users/generate-client-secret-key", async (GetPasswordRequest request, ISender sender, CancellationToken cancellationToken) =>
+            {
+                var command = new GetPasswordCommand(request.PayerUtin);
+                var userTokenResult = await sender.Send(command, cancellationToken);
+                var result = userTokenResult;
+                return result.MatchWithValue(
+                    id => Results.Ok(id),
+                    _ => CustomResults.Problem(result));
+            })
+            .WithTags("Users")
+            .WithName("GenerateClientSecretKey")
+            .Produces<MessageClass>()
+            .ProducesProblem(400)
+            .ProducesProblem(500)
+            .HasApiVersion(1)
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1); ;
+    }
+}

@@ -1,0 +1,33 @@
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Commands.Users.GetPassword;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using MediatR;
+using SharedKernel;
+using Web.Api.Extensions;
+
+namespace Web.Api.Endpoints.Users;
+
+internal sealed class GetPassword : IEndpoint
+{
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        app.MapPost("api/v{version:apiVersion}/users/get-password", async (
+                    GetPasswordRequest request, ISender sender, CancellationToken cancellationToken) =>
+                {
+                    var query = new GetPasswordCommand(request.PayerUtin);
+                    var result = await sender.Send(query, cancellationToken);
+
+                    return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
+                })
+            .WithName("GetPassword")
+            .WithTags("Users")
+            .Produces<MessageClass>()
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
+            .WithApiVersionSet(app.NewApiVersionSet()
+                .HasApiVersion(1)
+                .Build())
+            .MapToApiVersion(1);
+    }
+}

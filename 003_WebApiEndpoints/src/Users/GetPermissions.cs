@@ -1,0 +1,40 @@
+using MediatR;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+using Web.Api.Infrastructure;
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Queries.Permission;
+using Asp.Versioning.Conventions;
+using ErrorOr;
+using Web.Api.Extensions;
+using Domain.Application.Dtos;
+namespace Web.Api.Endpoints.Users;
+
+public class GetPermissions : IEndpoint
+{
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        app.MapGet("api/v{version:apiVersion}/users/get-user-permissions", async (
+            string userId,
+            ISender sender,
+            CancellationToken cancellationToken) =>
+        {
+            var result = await sender.Send(
+                new GetPermissionQuery()
+                {
+                    UserId = userId
+                }, cancellationToken);
+
+            return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
+        })
+        .WithName("GetUserPermissions")
+        .RequireAuthorization()
+        .WithTags("Users")
+        .Produces(200)
+        .ProducesProblem(400)
+        .ProducesProblem(500)
+        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+        .MapToApiVersion(1);
+    }
+}

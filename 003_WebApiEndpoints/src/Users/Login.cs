@@ -1,0 +1,45 @@
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Commands.Users.Login;
+using Asp.Versioning.Conventions;
+using ErrorOr;
+using MediatR;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+using SharedKernel;
+using Web.Api.Extensions;
+using Web.Api.Infrastructure;
+
+namespace Web.Api.Endpoints.Users;
+
+internal sealed class Login : IEndpoint
+{
+    public sealed record Request(
+        string Email,
+        string Password);
+
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        app.MapPost("api/v{version:apiVersion}/users/login", async (
+            Request request,
+            ISender sender,
+            CancellationToken cancellationToken) =>
+        {
+            var command = new LoginUserCommand(
+                request.Email,
+                request.Password,false);
+
+            ErrorOr<MessageClass> result = await sender.Send(command, cancellationToken)
+                .ConfigureAwait(false);
+
+            return result.MatchWithValue(data => Results.Ok(data), _ => CustomResults.Problem(result));
+        })
+        .WithTags("Users")
+        .WithName("Login")
+        .Produces(200)
+        .ProducesProblem(400)
+        .ProducesProblem(500)
+        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+        .MapToApiVersion(1);
+    }
+}

@@ -1,0 +1,41 @@
+using MediatR;
+using Application.Abstractions.ExceptionHandlers;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.AspNetCore.Builder;
+using Web.Api.Infrastructure;
+using Application.Handlers.Commands.Users.RecoverPassword;
+using Asp.Versioning.Conventions;
+using ErrorOr;
+using Web.Api.Extensions;
+using Application.Models;
+
+
+namespace Web.Api.Endpoints.Users;
+
+public sealed class PasswordRecover : IEndpoint
+{
+    public void MapEndpoint(IEndpointRouteBuilder app)
+    {
+        app.MapPost("api/v{version:apiVersion}/users/password-recover", async (
+            PasswordRecoverRequest request,
+            ISender sender,
+            CancellationToken cancellationToken) =>
+        {
+
+            var input = new PasswordRecoveryCommand(
+                               request.Email);
+
+            var result = await sender.Send(input, cancellationToken);
+
+            return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
+        })
+        .WithName("PasswordRecover")
+        .WithTags("Users")
+        .Produces(200)
+        .ProducesProblem(400)
+        .ProducesProblem(500)
+        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+        .MapToApiVersion(1);
+    }
+}

@@ -1,0 +1,43 @@
+using Application.Abstractions.ExceptionHandlers;
+using Application.Handlers.Commands.ComputedTax;
+using Application.Handlers.Commands.ComputedTax.GetCORPTAX;
+using Application.Handlers.Commands.OtherModulesMigration.CreateFilingData.DirectAssessment;
+using Application.Helper;
+using Application.Models;
+using Application.Models.BulkReturn;
+using Application.Models.TaxCompute;
+using MediatR;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Web.Api.Extensions;
+
+
+namespace Web.Api.Endpoints.Users
+{
+    internal sealed class TaxCalculator : IEndpoint
+    {
+        public void MapEndpoint(IEndpointRouteBuilder app)
+        {
+            app
+               .MapPost("api/v{version:apiVersion}/computetax/compute-direct-assessment-tax", async ([FromBody] ComputedTaxRequest request, ISender sender, CancellationToken cancellationToken) =>
+               {
+                   var command = new ComputedTaxCommand(request.GrossIncome, request.OtherTaxableIncome, request.NoOfMonths, request.TaxFiscalPeriod, request.HealthInsurance,
+                       request.HousingFund, request.LifeAssurance, request.Pension, request.Gratuity, request.PayerUtin);
+                   var userTokenResult = await sender.Send(command, cancellationToken);
+                   var result = userTokenResult;
+                   return result.MatchWithValue(
+                       id => Results.Ok(id),
+                       _ => CustomResults.Problem(result));
+               })
+               .RequireAuthorization()
+               .WithName("ComputeDirectAssessmentTax")
+               .WithTags("Assessment")
+               .Produces<Response<TaxComputeResponseDto>>()
+               .ProducesProblem(400)
+               .ProducesProblem(500)
+               .HasApiVersion(1)
+               .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+               .MapToApiVersion(1);
+        }
+    }
+}
