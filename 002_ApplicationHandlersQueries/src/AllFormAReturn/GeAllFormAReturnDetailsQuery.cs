@@ -1,6 +1,5 @@
 using Application.Abstractions.Messaging;
 using Application.Models;
-using Application.Services.Interfaces;
 using ErrorOr;
 using Microsoft.AspNetCore.Http;
 

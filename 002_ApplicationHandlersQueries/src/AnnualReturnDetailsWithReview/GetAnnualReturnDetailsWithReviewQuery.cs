@@ -1,6 +1,5 @@
 using Application.Abstractions.Messaging;
 using Application.Models.EmployerReturn;
-using Application.Services.Interfaces;
 using ErrorOr;
 
 namespace Application.Handlers.Queries.AnnualReturnDetailsWithReview

@@ -4,8 +4,6 @@ using Application.Abstractions.Messaging;
 using Application.Abstractions.Data;
 using Application.Abstractions.EntityRepositories.Employers;
 using Application.Abstractions.EntityRepositories.Returns;
-using Application.Extensions;
-using Application.Features.Queries;
 using Application.Models.Withholding;
 using Application.Scheduler;
 using Domain.Application.Entities;

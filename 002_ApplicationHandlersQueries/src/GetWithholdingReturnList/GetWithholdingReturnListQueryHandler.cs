@@ -6,7 +6,6 @@ using Application.Abstractions.Messaging;
 using Application.Handlers.Queries.GetWithHoldingeturnSummary;
 using Application.Helper;
 using Application.Models.Withholding;
-using EmailSenderUtility.ErrorHandler;
 using ErrorOr;
 using Microsoft.AspNetCore.Http;
 
@@ -40,7 +39,7 @@ internal class GetWithholdingReturnListQueryHandler : IQueryHandler<GetWithholdi
         // Check user id was supplied
         if (request.taxAgentId == null && !request.taxAgentId.HasValue)
         {
-            return Error.Invalid("WithholdingReturn.TaxAgentId", "No Tax Agent was supplied");
+            return Error.Validation("WithholdingReturn.TaxAgentId", "No Tax Agent was supplied");
         }
 
         // Check month Id was supplied

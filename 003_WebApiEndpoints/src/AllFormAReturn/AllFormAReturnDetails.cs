@@ -8,7 +8,6 @@ using ErrorOr;
 using MediatR;
 using Microsoft.AspNetCore.Mvc;
 using Scalar.AspNetCore;
-using Web.Api.Endpoints.AnnualReturns;
 using Web.Api.Extensions;
 
 namespace Web.Api.Endpoints.AllFormAReturn

@@ -37,7 +37,7 @@ public sealed class AnnualReturnDetail : IEndpoint
         .ProducesProblem(StatusCodes.Status400BadRequest)
             .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithTags(Tags.AnnualReturns)
-            .MapToApiVersion(1)
-            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1);
     }
 }

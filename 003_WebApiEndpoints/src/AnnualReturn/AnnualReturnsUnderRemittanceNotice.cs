@@ -34,7 +34,7 @@ public sealed class AnnualReturnsUnderRemittanceNotice : IEndpoint
             .Produces<byte[]>()
             .ProducesProblem(400)
             .ProducesProblem(500)
-            .MapToApiVersion(1)
-            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1);
     }
 }

@@ -49,7 +49,7 @@ public sealed class DownloadAnnualReturnsTemplate : IEndpoint
             .ProducesProblem(400)
             .ProducesProblem(404)
             .ProducesProblem(500)
-            .MapToApiVersion(1)
-            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1);
     }
 }

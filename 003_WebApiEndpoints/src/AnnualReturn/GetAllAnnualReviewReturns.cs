@@ -37,7 +37,7 @@ public class GetAllAnnualReviewReturns : IEndpoint
             .Produces<Application.Helper.Response<IQueryable<Application.Models.AnnualReturnsSubmittedReview>>>()
             .ProducesProblem(400)
             .ProducesProblem(500)
-            .MapToApiVersion(1)
-            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1);
     }
 }

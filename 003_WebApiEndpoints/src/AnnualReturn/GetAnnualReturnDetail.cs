@@ -27,7 +27,7 @@ public class GetAnnualReturnDetail : IEndpoint
             .Produces<Application.Models.EmployerReturn.EmployerReturnsAnnualDetailsResponseDto>()
             .ProducesProblem(400)
             .ProducesProblem(500)
-            .MapToApiVersion(1)
-            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1);
     }
 }

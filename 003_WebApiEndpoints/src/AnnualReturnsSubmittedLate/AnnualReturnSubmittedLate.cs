@@ -3,7 +3,6 @@ using Application.Helper;
 using Application.Models;
 using ErrorOr;
 using MediatR;
-using Web.Api.Endpoints.AnnualReturns;
 using Microsoft.AspNetCore.Mvc;
 using Scalar.AspNetCore;
 using Web.Api.Extensions;

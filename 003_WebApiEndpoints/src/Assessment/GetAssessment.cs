@@ -38,7 +38,7 @@ public class GetAssessment : IEndpoint
             .ProducesProblem(StatusCodes.Status400BadRequest)
             .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithTags(Tags.Assessment)
-            .MapToApiVersion(1)
-            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1);
     }
 }

@@ -35,7 +35,7 @@ public class GetAssessmentObjection : IEndpoint
         .ProducesProblem(400)
         .ProducesProblem(500)
         .WithTags("Assessment")
-        .MapToApiVersion(1)
-        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+        .MapToApiVersion(1);
     }
 }

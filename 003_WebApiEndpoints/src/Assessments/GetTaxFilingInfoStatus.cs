@@ -37,8 +37,8 @@ namespace Web.Api.Endpoints.Assessments
             .ProducesProblem(400)
             .ProducesProblem(500)
             .WithTags("Assessment")
-            .MapToApiVersion(1)
-            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+            .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1);
         }
     }
 }

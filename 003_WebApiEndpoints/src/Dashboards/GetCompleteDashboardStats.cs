@@ -35,7 +35,7 @@ public class GetCompleteDashboardStats : IEndpoint
         .ProducesProblem(400)
         .ProducesProblem(500)
         .WithTags("Dashboard")
-        .MapToApiVersion(1)
-        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build());
+        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+        .MapToApiVersion(1);
     }
 }

@@ -1,9 +1,5 @@
 using Application.Abstractions.ExceptionHandlers;
 using Application.Handlers.Commands.AnnualReturn.SubmitEmployerDataForm;
-using Application.Handlers.Commands.Employees.Company.AddCompany;
-using Application.Handlers.Commands.Employees.Employer.AddEmployee;
-using Application.Handlers.Commands.ExcelUploadApproval.EmployerAnnualReturnUploadApproval;
-using Application.Handlers.Queries.DataForm.GetDataForm;
 using Application.Helper;
 using Application.Models;
 using MediatR;

@@ -1,8 +1,4 @@
 using Application.Abstractions.ExceptionHandlers;
-using Application.Handlers.Commands.Employees.Company.AddCompany;
-using Application.Handlers.Queries.Admin;
-using Application.Handlers.Queries.Admin.GetTotalCumulativePayeForAdmin.cs;
-using Application.Handlers.Queries.AnnualIncomeTax.GetIncomeTax;
 using Application.Handlers.Queries.DataForm.ValidateDataFormSubmission;
 using Application.Helper;
 using Application.Models;

@@ -1,30 +1,16 @@
 using System.Linq.Expressions;
 using System.Threading;
 using Application.Handlers.Queries.GetAnnualReview;
-using Application.Models.EmployerTrx;
 using Application.Models;
 using Application.Abstractions.ExceptionHandlers;
 using DevExtreme.AspNet.Data;
 using DevExtreme.AspNet.Mvc;
-using Domain.IRepository;
 using ErrorOr;
 using MediatR;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using Newtonsoft.Json;
 using Web.Api.Extensions;
-using Application.Models.AnnualReturns;
-using Domain.Entities.EmployerPaye;
-using SharedKernel.Configuration;
-using Domain.Entities.Entrx;
-using SharedKernel.Utils;
-using Domain.Entities.Certificates;
-using Application.Models.Admins;
-using Domain.Entities.DocumentStorage;
-using Domain.Entities.Letter;
-using Domain.Entities.Trx;
-using Application.Models.Employers;
-using Domain.Entities.EmployerPaye.VariationDetails;
 using Application.Helper;
 
 

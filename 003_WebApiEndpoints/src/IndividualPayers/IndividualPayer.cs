@@ -6,7 +6,6 @@ using Asp.Versioning.Conventions;
 using MediatR;
 using Microsoft.AspNetCore.Mvc;
 using Web.Api.Extensions;
-using Web.Api.Infrastructure;
 
 namespace Web.Api.Endpoints.IndividualPayers;
 

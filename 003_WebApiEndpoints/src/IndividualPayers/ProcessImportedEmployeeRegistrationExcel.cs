@@ -2,7 +2,6 @@ using Application.Handlers.Commands.Payers.ProcessImportedEmoployee;
 using Asp.Versioning.Conventions;
 using MediatR;
 using Web.Api.Extensions;
-using Web.Api.Infrastructure;
 
 namespace Web.Api.Endpoints.IndividualPayers;
 

@@ -29,8 +29,8 @@ namespace Web.Api.Endpoints.Users
                 .Produces<MessageClass>()
                 .ProducesProblem(400)
                 .ProducesProblem(500)
-                .HasApiVersion(1)
                 .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+                .HasApiVersion(1)
                 .MapToApiVersion(1);
         }
     }

@@ -25,8 +25,8 @@ internal sealed class GenerateClientSecretKey : IEndpoint
             .Produces<MessageClass>()
             .ProducesProblem(400)
             .ProducesProblem(500)
-            .HasApiVersion(1)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .HasApiVersion(1)
             .MapToApiVersion(1); ;
     }
 }

@@ -2,7 +2,6 @@ using MediatR;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
-using Web.Api.Infrastructure;
 using Application.Abstractions.ExceptionHandlers;
 using Application.Handlers.Queries.Permission;
 using Asp.Versioning.Conventions;

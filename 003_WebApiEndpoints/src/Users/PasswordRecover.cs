@@ -3,7 +3,6 @@ using Application.Abstractions.ExceptionHandlers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Builder;
-using Web.Api.Infrastructure;
 using Application.Handlers.Commands.Users.RecoverPassword;
 using Asp.Versioning.Conventions;
 using ErrorOr;

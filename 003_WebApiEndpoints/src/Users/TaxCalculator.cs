@@ -1,10 +1,7 @@
 using Application.Abstractions.ExceptionHandlers;
 using Application.Handlers.Commands.ComputedTax;
-using Application.Handlers.Commands.ComputedTax.GetCORPTAX;
-using Application.Handlers.Commands.OtherModulesMigration.CreateFilingData.DirectAssessment;
 using Application.Helper;
 using Application.Models;
-using Application.Models.BulkReturn;
 using Application.Models.TaxCompute;
 using MediatR;
 using Microsoft.AspNetCore.Authorization;
@@ -35,8 +32,8 @@ namespace Web.Api.Endpoints.Users
                .Produces<Response<TaxComputeResponseDto>>()
                .ProducesProblem(400)
                .ProducesProblem(500)
-               .HasApiVersion(1)
                .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+               .HasApiVersion(1)
                .MapToApiVersion(1);
         }
     }

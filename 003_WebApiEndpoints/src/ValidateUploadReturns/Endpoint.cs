@@ -32,8 +32,8 @@ public sealed class Endpoint : IEndpoint
         .Produces(200)
         .ProducesProblem(400)
         .ProducesProblem(500)
-        .MapToApiVersion(1)
         .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+        .MapToApiVersion(1)
         .RequireAuthorization();
     }
 }

@@ -41,8 +41,8 @@ public sealed class GetSourceDataByReturnType : IEndpoint
             .Produces(200)
             .ProducesProblem(400)
             .ProducesProblem(500)
-            .MapToApiVersion(1)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1)
             .RequireAuthorization();
     }
 }

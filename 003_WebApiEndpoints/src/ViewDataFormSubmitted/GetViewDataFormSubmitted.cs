@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Mvc;
 using Application.Abstractions.Authentication;
 using DevExtreme.AspNet.Data;
 using Web.Api.Extensions;
-using Application.Services;
 
 namespace Web.Api.Endpoints.ViewDataFormSubmitted;
 
@@ -46,8 +45,8 @@ public class GetViewDataFormSubmitted : IEndpoint
             .Produces(200)
             .ProducesProblem(400)
             .ProducesProblem(500)
-            .MapToApiVersion(1)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
+            .MapToApiVersion(1)
             .RequireAuthorization();
     }
 }

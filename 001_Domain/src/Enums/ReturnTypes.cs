@@ -1,0 +1,9 @@
+namespace Domain.Enums;
+
+public enum ReturnTypes
+{
+    Annual = 1,
+    Monthly = 2,
+    FormAReturns = 3,
+    Withholding = 4
+}

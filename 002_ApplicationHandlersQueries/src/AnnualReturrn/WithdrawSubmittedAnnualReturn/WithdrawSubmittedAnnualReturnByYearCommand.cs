@@ -1,0 +1,9 @@
+using Application.Abstractions.Messaging;
+
+namespace Application.Handlers.Commands.AnnualReturrn.WithdrawSubmittedAnnualReturn;
+
+public class WithdrawSubmittedAnnualReturnByYearCommand : ICommand<string>
+{
+    public string TaxAgentUtin { get; set; }
+    public int? TaxYear { get; set; }
+}

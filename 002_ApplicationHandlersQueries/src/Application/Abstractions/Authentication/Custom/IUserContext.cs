@@ -1,0 +1,10 @@
+namespace Application.Abstractions.Authentication.Custom;
+
+public interface IUserContext
+{
+    string UserId { get; }
+
+    string Email { get; }
+
+    string Utin { get; }
+}

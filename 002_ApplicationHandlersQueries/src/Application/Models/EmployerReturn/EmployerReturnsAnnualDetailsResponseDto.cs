@@ -1,0 +1,23 @@
+using Domain.Application.Entities;
+
+namespace Application.Models.EmployerReturn;
+
+public class EmployerReturnsAnnualDetailsResponseDto
+{
+    public IQueryable<EmployerReturns> AnnualReturnList { get; set; }
+    public IQueryable<EmployerSupportDoc> EmployerSupportDocList { get; set; }
+    public string AnnualAmount { get; set; }
+    public int? MonthlyCount { get; set; }
+    public string MonthlyAmount { get; set; }
+}
+
+public class EmployerMonthlyReturnsDto
+{
+    public string TaxAgentUtin { get; set; }
+    public string TaxAgentName { get; set; }
+    public int? TaxYear { get; set; }
+    public int? PeriodId { get; set; }
+    public int? PeriodValueCount { get; set; }
+    public decimal? TotalAmount { get; set; }
+    public string TotalAmountFormated { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Application.Models.MonthlyReturn;
+
+public class MonthlyScheduleAnalysisDto
+{
+    public int StaffCount { get; set; }
+    public decimal TotalIncome { get; set; }
+    public decimal TotalTaxDeducted { get; set; }
+}

@@ -1,0 +1,10 @@
+using Application.Abstractions.Messaging;
+using Microsoft.AspNetCore.Http;
+using SharedKernel;
+
+namespace Application.Handlers.Commands.Payers.ProcessImportedEmoployee;
+
+public class ProcessImportedEmployeeRegistrationCommand : ICommand<MessageClass>
+{
+    public IFormFile File { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Web.Api.Endpoints;
+
+public interface IEndpoint
+{
+    void MapEndpoint(IEndpointRouteBuilder app);
+}

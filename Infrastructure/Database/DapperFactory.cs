@@ -1,0 +1,5 @@
+using Application.Dapper;
+
+namespace Infrastructure.Database;
+
+public sealed class DapperFactory : IDapperFactory;
