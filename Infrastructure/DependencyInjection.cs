@@ -7,6 +7,7 @@ using Application.Abstractions.EntityRepositories.Employers;
 using Application.Abstractions.EntityRepositories.Month;
 using Application.Abstractions.EntityRepositories.Returns;
 using Application.Abstractions.EntityRepositories.Users;
+using Application.Abstractions.Files;
 using Application.Abstractions.GenericRepository;
 using Application.Dapper;
 using Application.Helper;
@@ -16,6 +17,7 @@ using Infrastructure.Authentication;
 using Infrastructure.Database;
 using Infrastructure.Email;
 using Infrastructure.Excel;
+using Infrastructure.Files;
 using Infrastructure.Repositories;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Identity;
@@ -23,6 +25,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
+using NPOI.XSSF.UserModel;
 
 namespace Infrastructure;
 
@@ -53,6 +56,7 @@ public static class DependencyInjection
         services.AddTransient<IEmailService, EmailService>();
         services.AddScoped<IDapperFactory, DapperFactory>();
         services.AddScoped<IExcelUtility, ExcelUtility>();
+        services.AddSingleton<IFileStore, FileStore>();
 
         services.AddScoped<IUserRespository, UserRespository>();
         services.AddScoped<IEmployerAnnualReturnsRepository, EmployerAnnualReturnsRepository>();
@@ -101,6 +105,22 @@ public static class DependencyInjection
                 MonthId = month,
                 MonthName = new DateTime(2000, month, 1).ToString("MMMM", System.Globalization.CultureInfo.InvariantCulture)
             }));
+            await context.SaveChangesAsync();
+        }
+
+        // The upload templates' header rows are the ExcelStructure rows that uploads are checked against.
+        var templateFolder = Path.Combine(Directory.GetCurrentDirectory(), "TemplateFolders");
+        foreach (var template in Directory.Exists(templateFolder) ? Directory.GetFiles(templateFolder, "*.xlsx") : [])
+        {
+            var excelName = Path.GetFileNameWithoutExtension(template);
+            if (await context.Set<ExcelStructure>().AnyAsync(x => x.ExcelName == excelName))
+            {
+                continue;
+            }
+
+            using var stream = File.OpenRead(template);
+            var headings = new XSSFWorkbook(stream).GetSheetAt(0).GetRow(0).Cells.Where(c => !string.IsNullOrWhiteSpace(c.ToString()));
+            context.Set<ExcelStructure>().AddRange(headings.Select(c => new ExcelStructure { ExcelName = excelName, ColumnName = c.ToString().Trim(), ColumnPosition = c.ColumnIndex + 1 }));
             await context.SaveChangesAsync();
         }
     }
