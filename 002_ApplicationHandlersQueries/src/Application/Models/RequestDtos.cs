@@ -73,6 +73,8 @@ public class SelectedReturnParametersDto
     public string SupportDocName { get; set; }
     public int? ProcessingStage { get; set; }
     public string PayerUtin { get; set; }
+    public int? MonthId { get; set; }
+    public bool? IsFinancial { get; set; }
 }
 
 public class GetAnnualReturnRequestDto
@@ -221,6 +223,10 @@ public class GetWithHoldingRequestList
 {
     public string taxYear { get; set; }
     public bool? isFinancial { get; set; }
+    public Guid? taxAgentId { get; set; }
+    public int? monthId { get; set; }
+    public bool? FilterByFileUploaded { get; set; }
+    public bool? FilterByTaxRelief { get; set; }
     public DataSourceLoadOptions LoadOptions { get; set; }
 }
 
