@@ -12,20 +12,26 @@ public sealed class WithholdingReturnRepository(ApplicationDbContext context)
     public async Task<List<WithholdingResponse>> WithholdingReturnListAsync(bool isFinancial, Guid taxAgentId, int monthId, bool? filterByFileUploaded = null, bool? filterByTaxRelief = null)
     {
         var agent = await Context.Users.FindAsync(taxAgentId.ToString());
-        var returns = Context.Set<WithholdingReturn>()
-            .Where(x => x.TaxAgentUtin == agent.PayerUtin && x.MonthId == monthId && x.IsFinancial == isFinancial && x.IsDeleted != true);
+        var returns = Get(x => x.TaxAgentUtin == agent.PayerUtin && x.MonthId == monthId && x.IsFinancial == isFinancial);
         if (filterByFileUploaded is not null)
         {
             returns = returns.Where(x => (x.ReturnFilePath != null) == filterByFileUploaded);
         }
 
+        // Tax relief: the beneficiary was paid without any tax withheld.
         if (filterByTaxRelief is not null)
         {
             returns = returns.Where(x => (x.WhtAmount == 0) == filterByTaxRelief);
         }
 
-        var rows = await returns.ToListAsync();
-        var monthName = (await Context.Set<Months>().FirstOrDefaultAsync(m => m.MonthId == monthId))?.MonthName;
+        return await WithholdingResponsesAsync(returns);
+    }
+
+    // One line per upload: the rows filed under one reference number, with their count and withheld total.
+    public async Task<List<WithholdingResponse>> WithholdingResponsesAsync(IQueryable<WithholdingReturn> returns, CancellationToken cancellationToken = default)
+    {
+        var rows = await returns.Where(x => x.IsDeleted != true).ToListAsync(cancellationToken);
+        var months = await Context.Set<Months>().ToDictionaryAsync(m => m.MonthId, m => m.MonthName, cancellationToken);
         return rows.GroupBy(x => x.WhtTransReferenceNumber)
             .Select(g => new WithholdingResponse
             {
@@ -33,11 +39,12 @@ public sealed class WithholdingReturnRepository(ApplicationDbContext context)
                 TaxAgentUtin = g.First().TaxAgentUtin,
                 TaxAgentName = g.First().TaxAgentName,
                 TaxYear = g.First().TaxYear,
-                MonthName = monthName,
+                MonthName = months.GetValueOrDefault(g.First().MonthId ?? 0),
                 StaffCount = g.Count(),
                 TotalWhtAmount = g.Sum(x => x.WhtAmount ?? 0),
                 CreatedOn = g.Min(x => x.CreatedAt)
             })
+            .OrderByDescending(x => x.CreatedOn)
             .ToList();
     }
 }

@@ -17,7 +17,11 @@ public class GetWithholdingReturnList : IEndpoint
             GetWithholdingReturnListQuery query = new()
             {
                 taxYear = request.taxYear,
-                isFinancial = request.isFinancial
+                isFinancial = request.isFinancial ?? false,
+                taxAgentId = request.taxAgentId,
+                monthId = request.monthId,
+                FilterByFileUploaded = request.FilterByFileUploaded,
+                FilterByTaxRelief = request.FilterByTaxRelief
             };
             var result = await sender.Send(query, cancellationToken);
             if (request.LoadOptions != null)

@@ -31,6 +31,7 @@ namespace Web.Api.Endpoints.WithholdingReturns
                     _ => ExceptionHandlers.CustomResults.Problem(result)
                 );
             })
+            .RequireAuthorization()
             .WithName("Withholding")
             .WithTags("Returns")
             .Produces(StatusCodes.Status200OK)
