@@ -1,5 +1,7 @@
 using Application.Abstractions.Authentication;
+using Application.Abstractions.Data;
 using Application.Abstractions.Messaging;
+using Application.Helper;
 using Domain.Application.Entities.Users;
 using Domain.Models;
 using ErrorOr;
@@ -8,7 +10,7 @@ using SharedKernel;
 
 namespace Application.Handlers.Commands.Users.Login;
 
-internal sealed class LoginUserCommandHandler(UserManager<User> userManager, ITokenProvider tokenProvider)
+internal sealed class LoginUserCommandHandler(UserManager<User> userManager, ITokenProvider tokenProvider, IUnitOfWork unitOfWork)
     : ICommandHandler<LoginUserCommand, MessageClass>
 {
     public async Task<ErrorOr<MessageClass>> Handle(LoginUserCommand request, CancellationToken cancellationToken)
@@ -49,7 +51,8 @@ internal sealed class LoginUserCommandHandler(UserManager<User> userManager, ITo
                     TaxPayerReferenceNo = user.TaxPayerReferenceNo,
                     TaxAgentReferenceNo = user.TaxAgentReferenceNo,
                     PhoneNumber = user.PhoneNumber
-                }
+                },
+                Permissions = await PermissionMenu.ForRolesAsync(unitOfWork, roles, cancellationToken)
             }
         };
     }
