@@ -22,7 +22,7 @@ namespace Web.Api.Endpoints.Users
                         return CustomResults.Problem(result);
                     }
 
-                    return Results.Ok(result);
+                    return Results.Ok(result.Value);
                 })
                 .RequireAuthorization()
                 .WithTags("Users")
