@@ -20,7 +20,7 @@ internal sealed class GetAllUsers : IEndpoint
                 {
                     var query = new GetAllUserQuery
                     {
-                        PageNumber = loadOptions.LoadOptions.Skip / loadOptions.LoadOptions.Take + 1,
+                        PageNumber = loadOptions.LoadOptions.Take > 0 ? loadOptions.LoadOptions.Skip / loadOptions.LoadOptions.Take + 1 : 1,
                         PageSize = loadOptions.LoadOptions.Take
                     };
 
