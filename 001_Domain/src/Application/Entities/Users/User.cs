@@ -16,5 +16,7 @@ public class User : IdentityUser
     public string TaxPayerReferenceNo { get; set; }
     public string TaxAgentReferenceNo { get; set; }
     public string SecretKey { get; set; }
+    public string DisapprovalReason { get; set; }
+    public string EmployerReferenceNo { get; set; }
     public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
 }
