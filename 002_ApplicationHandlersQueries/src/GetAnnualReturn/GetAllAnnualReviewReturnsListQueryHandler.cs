@@ -4,7 +4,6 @@ using Application.Abstractions.EntityRepositories.Employers;
 using Application.Abstractions.Messaging;
 using Application.Helper;
 using Application.Models;
-using Domain.Application.Entities.LateSubmissionFines;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -31,18 +30,7 @@ internal sealed class GetAllAnnualReviewReturnsListQueryHandler(
     {
         try
         {
-            // An empty year means the previous calendar year. A non-numeric year throws here and
-            // is reported as a database error.
-            int usedTaxYear = !string.IsNullOrEmpty(request.taxYear) ? int.Parse(request.taxYear) : DateTime.Now.Year - 1;
-            int tyAfter = !string.IsNullOrEmpty(request.taxYear) ? usedTaxYear + 1 : DateTime.Now.Year;
-            // Without an ordering, any one of several active records for the year may supply the
-            // deadline.
-            var det = await _unitOfWork.Set<LateSubmissionFine>().AsNoTracking()
-                .FirstOrDefaultAsync(x => x.Year == usedTaxYear && x.IsActive, cancellationToken);
-
-            // With no active fine record, the deadline is 31 January of the year after the tax
-            // year.
-            DateTime finalDate = det?.FinalSubmissionDate ?? new DateTime(tyAfter, 1, 31);
+            var (usedTaxYear, finalDate) = await AnnualReturnDeadline.FinalDateAsync(_unitOfWork, request.taxYear, cancellationToken);
 
             var annual = _employerAnnualReturnsRepository
                 .Get(a => a.TaxYear == usedTaxYear && a.IsDeleted == false)

@@ -91,15 +91,13 @@ internal sealed class SendReturnsAcknowledgedmentMailQueryHandler :
                 }
                 else if (request.TypeOfReturn == ReturnTypes.Monthly.ToString())
                 {
-                    var returnsExistAndValid = await _unitOfWork.Set<EmployerMonthlyReturnSummary>()
+                    var returnsExistAndValid = await _unitOfWork.Set<EmployerMonthlyReturnSummary>().Include(x => x.Month)
                         .Where(x => x.TaxAgentUtin == request.TaxAgentUtin && x.TaxYear == request.TaxYear &&  x.Month.MonthName == request.Month).ToListAsync().ConfigureAwait(false);
                     if (returnsExistAndValid.Any())
                     {
                         var returnsExistFirst = returnsExistAndValid.FirstOrDefault();
                         var submittedDate = returnsExistFirst.CreatedOn;
                         var monthSubmitted = returnsExistFirst.Narration;
-                        // Month is used in the SQL filter but not included, so the fallback gives
-                        // an empty name when the navigation is not loaded.
                         var monthSubmittedName = returnsExistFirst?.Month?.MonthName ?? "";
                         BackgroundJob.Enqueue<ServiceScheduler>(x => x.SendReturnsAcknowledgedmentAsync(request.TaxAgentUtin, $"{monthSubmittedName} Monthly Return Acknowledgement.", request.TaxYear, submittedDate, $"{monthSubmitted}"));
                         result.StatusId = 1;
@@ -120,9 +118,11 @@ internal sealed class SendReturnsAcknowledgedmentMailQueryHandler :
                                                       join b in _unitOfWork.Set<Months>()
                                                       on a.MonthId equals b.MonthId
                                                       where a.TaxAgentUtin == request.TaxAgentUtin && a.IsDeleted == false && a.WhtTransReferenceNumber == request.WhtTransReferenceNumber
-                                                      group a by new { b.MonthName, a.CreatedAt } into g
+                                                      group a by new { b.MonthName, a.CreatedAt, a.TaxAgentUtin, a.TaxYear } into g
                                                       select new WithholdingDto
                                                       {
+                                                          TaxAgentUtin = g.Key.TaxAgentUtin,
+                                                          TaxYear = g.Key.TaxYear,
                                                           MonthName = g.Key.MonthName,
                                                           CreatedOn = Convert.ToDateTime(g.Key.CreatedAt.ToString("dd MMM yyyy hh:mm:ss tt", DateTimeFormatInfo.InvariantInfo)),
 
