@@ -6,5 +6,6 @@ public class DashboardResponseDto
     public int FormAReturnCount { get; set; }
     public int MonthlyReturnCount { get; set; }
     public int WithholdingReturnCount { get; set; }
+    public int DirectAssessmentCount { get; set; }
     public decimal TotalTaxRemitted { get; set; }
 }
