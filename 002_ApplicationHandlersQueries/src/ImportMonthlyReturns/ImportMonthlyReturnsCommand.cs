@@ -11,4 +11,5 @@ public class ImportMonthlyReturnsCommand : ICommand<MessageClass>
     public int? TaxYear { get; set; }
     public int? processingStage { get; set; }
     public string PayerUtin { get; set; }
+    public int? MonthId { get; set; }
 }

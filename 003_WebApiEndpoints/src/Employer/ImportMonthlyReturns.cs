@@ -41,7 +41,8 @@ public sealed class ImportMonthlyReturns : IEndpoint
                     AttachedFiles = attachedFile,
                     TaxYear =  selectedFormTaxYears.TaxYear,
                     processingStage = selectedFormTaxYears.ProcessingStage,
-                    PayerUtin = selectedFormTaxYears.PayerUtin
+                    PayerUtin = selectedFormTaxYears.PayerUtin,
+                    MonthId = selectedFormTaxYears.MonthId
                 };
 
                 var result = await sender.Send(command, cancellationToken);

@@ -73,6 +73,7 @@ public class SelectedReturnParametersDto
     public string SupportDocName { get; set; }
     public int? ProcessingStage { get; set; }
     public string PayerUtin { get; set; }
+    public int? MonthId { get; set; }
 }
 
 public class GetAnnualReturnRequestDto

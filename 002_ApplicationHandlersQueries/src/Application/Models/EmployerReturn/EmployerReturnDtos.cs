@@ -26,4 +26,8 @@ public class EmployerMonthlyReturnDetailsDto
     public string TaxPayerUtin { get; set; }
     public decimal? TotalMonthIncome { get; set; }
     public decimal? TaxDeducted { get; set; }
+    public decimal? TotalDeductions { get; set; }
+    public decimal? Reliefs { get; set; }
+    public decimal? TaxPayable { get; set; }
+    public decimal? NetTax { get; set; }
 }

@@ -20,4 +20,10 @@ public class EmployerMonthlyReturnsDto
     public int? PeriodValueCount { get; set; }
     public decimal? TotalAmount { get; set; }
     public string TotalAmountFormated { get; set; }
+    public long? Id { get; set; }
+    public int? MonthId { get; set; }
+    public string MonthName { get; set; }
+    public decimal? TotalIncome { get; set; }
+    public long? StaffCount { get; set; }
+    public DateTime? CreatedOn { get; set; }
 }
