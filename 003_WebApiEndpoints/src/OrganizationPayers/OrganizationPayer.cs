@@ -30,6 +30,7 @@ namespace Web.Api.Endpoints.OrganizationPayers
             // Only version 1 is declared, so the {version:apiVersion} segment accepts api/v1/...
             // and no other version reaches these handlers.
             var apiVersionSet = app.NewApiVersionSet()
+                .HasApiVersion(1)
                 .Build();
 
             app.MapPost("api/v{version:apiVersion}/approve-tax-agent-registration", async ([FromBody] ApproveTaxAgentRequest request,
@@ -55,7 +56,6 @@ namespace Web.Api.Endpoints.OrganizationPayers
             .ProducesProblem(400)
             .ProducesProblem(500)
             .WithApiVersionSet(apiVersionSet)
-                .HasApiVersion(1)
             .MapToApiVersion(1);
 
             // The command is bound straight from the body, so renaming its properties changes the
