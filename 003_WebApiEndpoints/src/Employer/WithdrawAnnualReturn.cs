@@ -22,7 +22,8 @@ public sealed class WithdrawAnnualReturn : IEndpoint
                 onError: _ => CustomResults.Problem(result)
                 );
 
-        }).WithName("WithdrawAnnualReturn")
+        }).RequireAuthorization()
+        .WithName("WithdrawAnnualReturn")
         .WithTags("Employer")
         .Produces(StatusCodes.Status200OK)
         .ProducesProblem(StatusCodes.Status400BadRequest)
