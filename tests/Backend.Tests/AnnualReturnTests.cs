@@ -15,10 +15,10 @@ namespace Backend.Tests;
 [Collection(nameof(ApiCollection))]
 public sealed class AnnualReturnTests(ApiFactory factory)
 {
-    private static readonly string[] Headings = ["Surname", "Othernames", "StaffId", "TaxPayerUtin", "Months", "ClassOfEmployee", "TotalIncome", "BasicSalary", "HousingAllowance", "TransportAllowance", "OtherAllowances", "TaxDeducted", "TaxRemitted", "PensionContribution", "NHF", "JRBTin"];
+    internal static readonly string[] Headings = ["Surname", "Othernames", "StaffId", "TaxPayerUtin", "Months", "ClassOfEmployee", "TotalIncome", "BasicSalary", "HousingAllowance", "TransportAllowance", "OtherAllowances", "TaxDeducted", "TaxRemitted", "PensionContribution", "NHF", "JRBTin"];
 
     // Gross 3,000,000 less relief 800,000 and pension 240,000 is taxed 299,600; 6 months of 600,000 give 31,800.
-    private static readonly string[][] Lines =
+    internal static readonly string[][] Lines =
     [
         ["Okafor", "Ada", "S1", "E1", "12", "Senior", "3000000", "1500000", "900000", "300000", "300000", "300000", "250000", "240000", "0", "J1"],
         ["Bello", "Musa", "S2", "E2", "6", "Junior", "600000", "300000", "180000", "60000", "60000", "10000", "10000", "48000", "0", "J2"]
@@ -174,7 +174,7 @@ public sealed class AnnualReturnTests(ApiFactory factory)
         return await work(scope.ServiceProvider.GetRequiredService<IUnitOfWork>());
     }
 
-    private static async Task<HttpResponseMessage> UploadAsync(HttpClient client, byte[] sheet, int year, int stage, bool withDocument = false)
+    internal static async Task<HttpResponseMessage> UploadAsync(HttpClient client, byte[] sheet, int year, int stage, bool withDocument = false)
     {
         using var form = new MultipartFormDataContent { { new ByteArrayContent(sheet), "file", "annual.xlsx" } };
         if (withDocument)
@@ -186,7 +186,7 @@ public sealed class AnnualReturnTests(ApiFactory factory)
         return await client.SendAsync(request);
     }
 
-    private static byte[] Sheet(string[] headings, string[][] rows)
+    internal static byte[] Sheet(string[] headings, string[][] rows)
     {
         var workbook = new XSSFWorkbook();
         var sheet = workbook.CreateSheet();
@@ -203,10 +203,10 @@ public sealed class AnnualReturnTests(ApiFactory factory)
         return stream.ToArray();
     }
 
-    private static async Task<JsonElement> Post(HttpClient client, string route, object body) =>
+    internal static async Task<JsonElement> Post(HttpClient client, string route, object body) =>
         await Json(await client.PostAsJsonAsync($"api/v1/{route}", body));
 
-    private static async Task<JsonElement> Json(HttpResponseMessage response)
+    internal static async Task<JsonElement> Json(HttpResponseMessage response)
     {
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
