@@ -24,20 +24,7 @@ internal sealed class GetAnnualReturnDetailsWithReviewQueryHandler(
                 .Get(x => x.TaxYear == request.taxYear && x.IsDeleted == false
                     && (string.IsNullOrEmpty(taxAgentUtin) || x.TaxAgentUtin == taxAgentUtin))
                 .OrderBy(x => x.Surname)
-                .Select(x => new EmployerAnnualReturnsResponseDto
-                {
-                    Id = x.Id,
-                    Surname = x.Surname,
-                    Othernames = x.Othernames,
-                    StaffId = x.StaffId,
-                    TaxPayerUtin = x.TaxPayerUtin,
-                    TaxYear = x.TaxYear,
-                    TotalIncome = x.TotalIncome,
-                    TaxPayable = x.TaxPayable,
-                    TaxDeducted = x.TaxDeducted,
-                    TaxRemitted = x.TaxRemitted,
-                    IsApproved = x.IsApproved
-                })
+                .Select(AnnualReturnLines.ToDto)
                 .ToListAsync(cancellationToken);
 
             return new Response<IQueryable<EmployerAnnualReturnsResponseDto>>(lines.AsQueryable());

@@ -1,7 +1,6 @@
 using Application.Abstractions.Authentication.Custom;
 using Application.Abstractions.EntityRepositories.Employers;
 using Application.Abstractions.Messaging;
-using Application.Handlers.Queries.SearchStaffInReturns;
 using Application.Helper;
 using Application.Models.EmployerReturn;
 using ErrorOr;

@@ -59,7 +59,7 @@ internal sealed class ExportDataFormCommandHandler : ICommandHandler<ExportDataF
                     string.Join("; ", form.Directors.Select(d => d.DirectorName)),
                     form.CreatedAt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
                 ];
-                csv.AppendLine(string.Join(",", values.Select(Escape)));
+                csv.AppendLine(Csv.Line(values));
             }
 
             var fileName = $"EmployerDataForm_{request.TaxYear?.ToString() ?? "All"}.csv";
@@ -70,15 +70,5 @@ internal sealed class ExportDataFormCommandHandler : ICommandHandler<ExportDataF
             _logger.LogError(ex, "An error occurred while exporting the employer data forms for Tax Year: {TaxYear}", request.TaxYear);
             return Errors.Infrastructure.DatabaseError("EmployerDataForm.Export", "Failed to process request");
         }
-    }
-
-    private static string Escape(string value)
-    {
-        if (string.IsNullOrEmpty(value))
-        {
-            return string.Empty;
-        }
-
-        return value.IndexOfAny([',', '"', '\r', '\n']) >= 0 ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
     }
 }

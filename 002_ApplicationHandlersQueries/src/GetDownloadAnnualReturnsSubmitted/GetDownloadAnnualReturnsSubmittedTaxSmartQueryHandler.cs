@@ -3,6 +3,7 @@ using System.Text;
 using Application.Abstractions.Authentication.Custom;
 using Application.Abstractions.EntityRepositories.Employers;
 using Application.Abstractions.Messaging;
+using Application.Helper;
 using Application.Models;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
@@ -50,7 +51,7 @@ internal sealed class GetDownloadAnnualReturnsSubmittedTaxSmartQueryHandler(
                     Text(x.PensionContribution), Text(x.NHF), Text(x.Reliefs), Text(x.TaxPayable), Text(x.TaxDeducted), Text(x.TaxRemitted),
                     Text(x.NetTax), x.JRBTin
                 ];
-                csv.AppendLine(string.Join(",", values.Select(Escape)));
+                csv.AppendLine(Csv.Line(values));
             }
 
             return new DownloadFileContent
@@ -68,7 +69,4 @@ internal sealed class GetDownloadAnnualReturnsSubmittedTaxSmartQueryHandler(
     }
 
     private static string Text(IFormattable value) => value?.ToString(null, CultureInfo.InvariantCulture);
-
-    private static string Escape(string value) =>
-        value is not null && value.IndexOfAny([',', '"', '\r', '\n']) >= 0 ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
 }

@@ -1,25 +1,14 @@
-using System.Linq.Expressions;
 using Application.Abstractions.Authentication.Custom;
 using Application.Abstractions.EntityRepositories.Employers;
 using Application.Abstractions.Messaging;
 using Application.Helper;
 using Application.Models.EmployerReturn;
-using Domain.Application.Entities;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SharedKernel;
 
 namespace Application.Handlers.Queries.SearchStaffInReturns;
-
-internal static class AnnualReturnLines
-{
-    public static readonly Expression<Func<EmployerAnnualReturns, EmployerAnnualReturnsResponseDto>> ToDto = x => new EmployerAnnualReturnsResponseDto
-    {
-        Id = x.Id, Surname = x.Surname, Othernames = x.Othernames, StaffId = x.StaffId, TaxPayerUtin = x.TaxPayerUtin, TaxYear = x.TaxYear,
-        TotalIncome = x.TotalIncome, TaxPayable = x.TaxPayable, TaxDeducted = x.TaxDeducted, TaxRemitted = x.TaxRemitted, IsApproved = x.IsApproved
-    };
-}
 
 internal sealed class GetSearchStaffInReturnsQueryHandler(
     IEmployerAnnualReturnsRepository employerAnnualReturnsRepository,
