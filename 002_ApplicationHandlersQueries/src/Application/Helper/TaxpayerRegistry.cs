@@ -1,4 +1,5 @@
 using Application.Abstractions.Data;
+using Application.Abstractions.Email;
 using Domain.Application.Entities.Users;
 using Domain.External.Entities;
 using ErrorOr;
@@ -59,5 +60,13 @@ public static class TaxpayerRegistry
         user.DisapprovalReason = null;
         await unitOfWork.SaveChangesAsync(cancellationToken);
         return reference;
+    }
+
+    public static async Task DisapproveAsync(IUnitOfWork unitOfWork, IEmailService emailService, User user, string reason, string registration, CancellationToken cancellationToken)
+    {
+        user.DisapprovalReason = reason.Trim();
+        await unitOfWork.SaveChangesAsync(cancellationToken);
+        await emailService.SendEmailAsync(user.Email, "Registration disapproved",
+            $"Dear {user.FirstName}, your registration as {registration} has not been approved. Reason: {user.DisapprovalReason}");
     }
 }

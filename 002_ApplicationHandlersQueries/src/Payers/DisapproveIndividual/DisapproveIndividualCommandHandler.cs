@@ -43,10 +43,7 @@ internal sealed class DisapproveIndividualCommandHandler : ICommandHandler<Disap
                 return pending.Value;
             }
 
-            user.DisapprovalReason = request.Reason.Trim();
-            await _unitOfWork.SaveChangesAsync(cancellationToken);
-            await _emailService.SendEmailAsync(user.Email, "Registration disapproved",
-                $"Dear {user.FirstName}, your registration as an individual taxpayer has not been approved. Reason: {user.DisapprovalReason}");
+            await TaxpayerRegistry.DisapproveAsync(_unitOfWork, _emailService, user, request.Reason, "an individual taxpayer", cancellationToken);
 
             return new MessageClass { StatusId = 1, Message = "Taxpayer registration disapproved" };
         }

@@ -43,10 +43,7 @@ internal sealed class DisapproveTaxAgentCommandHandler : ICommandHandler<Disappr
                 return pending.Value;
             }
 
-            user.DisapprovalReason = request.Reason.Trim();
-            await _unitOfWork.SaveChangesAsync(cancellationToken);
-            await _emailService.SendEmailAsync(user.Email, "Registration disapproved",
-                $"Dear {user.FirstName}, your registration as a tax agent has not been approved. Reason: {user.DisapprovalReason}");
+            await TaxpayerRegistry.DisapproveAsync(_unitOfWork, _emailService, user, request.Reason, "a tax agent", cancellationToken);
 
             return new Response<string>(user.Id, true, "Tax agent registration disapproved");
         }
