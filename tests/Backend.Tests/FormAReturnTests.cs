@@ -2,9 +2,12 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Application.Abstractions.Data;
 using Application.Helper;
+using Domain.Application.Entities;
 using Domain.Application.Entities.Users;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using NPOI.XSSF.UserModel;
 
@@ -29,6 +32,9 @@ public sealed class FormAReturnTests(ApiFactory factory)
 
         var filed = await Json(await UploadAsync(agent, Sheet(Headings, Line("Okafor", 4_200_000), Line("Bello", 1_800_000)), 2));
         Assert.Equal(2, (int)filed["data"]["count"]);
+        using var scope = factory.Services.CreateScope();
+        var docs = scope.ServiceProvider.GetRequiredService<IUnitOfWork>().Set<EmployerSupportDoc>();
+        Assert.Equal("payslips.txt", (await docs.SingleAsync(x => x.TaxAgentUtin == utin && x.ReturnType == 3 && x.TaxYear == Year)).FileName);
     }
 
     [Theory]
@@ -146,7 +152,7 @@ public sealed class FormAReturnTests(ApiFactory factory)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, "api/v1/import-formA-return")
         {
-            Content = new MultipartFormDataContent { { new ByteArrayContent(sheet), "file", "formA.xlsx" } }
+            Content = new MultipartFormDataContent { { new ByteArrayContent(sheet), "file", "formA.xlsx" }, { new ByteArrayContent("payslips"u8.ToArray()), "doc", "payslips.txt" } }
         };
         request.Headers.Add("selectedReturnParameters", JsonSerializer.Serialize(new { TaxYear = Year, ProcessingStage = stage }));
         return await client.SendAsync(request);

@@ -2,8 +2,11 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Application.Abstractions.Authentication;
+using Application.Abstractions.Data;
+using Domain.Application.Entities;
 using Domain.Application.Entities.Users;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using NPOI.XSSF.UserModel;
 
@@ -31,6 +34,11 @@ public sealed class WithholdingReturnTests(ApiFactory factory)
         Assert.Equal(3, lines.GetArrayLength());
         Assert.Equal(25000m, lines[0].GetProperty("whtAmount").GetDecimal());
         Assert.Equal("Consultancy", lines[1].GetProperty("transactionNature").GetString());
+        using (var scope = factory.Services.CreateScope())
+        {
+            var docs = scope.ServiceProvider.GetRequiredService<IUnitOfWork>().Set<EmployerSupportDoc>();
+            Assert.Equal("receipts.txt", (await docs.SingleAsync(x => x.TaxAgentUtin == utin && x.ReturnType == 4 && x.TaxYear == 2024)).FileName);
+        }
         var unknown = await client.PostAsJsonAsync("api/v1/get-withholding-return-detail", new { WhtTransReferenceNumber = "WHT-unknown" });
         Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
         var badSheet = await SheetAsync(client, Lines, "Nature");
@@ -71,9 +79,11 @@ public sealed class WithholdingReturnTests(ApiFactory factory)
     {
         var (client, agentId, _) = await AgentAsync();
         await UploadAsync(client, await SheetAsync(client, Lines), 5, false);
+        await UploadAsync(client, await SheetAsync(client, Lines), 5, false, 2023);
 
         var response = await client.PostAsJsonAsync("api/v1/get-WithHolding-return-list", new
         {
+            taxYear = "2024",
             taxAgentId = withAgent ? agentId : (Guid?)null,
             monthId = withMonth ? 5 : (int?)null,
             FilterByFileUploaded = fileUploaded,
@@ -146,15 +156,15 @@ public sealed class WithholdingReturnTests(ApiFactory factory)
     {
         using var request = new HttpRequestMessage(HttpMethod.Post, "api/v1/import-with-holding-return")
         {
-            Content = new MultipartFormDataContent { { new ByteArrayContent(sheet), "file", "withholding.xlsx" } }
+            Content = new MultipartFormDataContent { { new ByteArrayContent(sheet), "file", "withholding.xlsx" }, { new ByteArrayContent("receipts"u8.ToArray()), "doc", "receipts.txt" } }
         };
         request.Headers.Add("selectedReturnParameters", parameters);
         return await client.SendAsync(request);
     }
 
-    private static async Task<string> UploadAsync(HttpClient client, byte[] sheet, int month, bool isFinancial)
+    private static async Task<string> UploadAsync(HttpClient client, byte[] sheet, int month, bool isFinancial, int year = 2024)
     {
-        var response = await PostSheetAsync(client, sheet, $$"""{"TaxYear":2024,"MonthId":{{month}},"IsFinancial":{{(isFinancial ? "true" : "false")}}}""");
+        var response = await PostSheetAsync(client, sheet, $$"""{"TaxYear":{{year}},"MonthId":{{month}},"IsFinancial":{{(isFinancial ? "true" : "false")}}}""");
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("data").GetString();
     }

@@ -78,6 +78,7 @@ internal class GetWithholdingReturnListQueryHandler : IQueryHandler<GetWithholdi
         
             }
 
+            listx = listx.Where(x => request.taxYear == null || x.TaxYear == request.taxYear).ToList();
             return Response<IQueryable<WithholdingResponse>>.Success(listx.AsQueryable());
         }
         catch (Exception ex)

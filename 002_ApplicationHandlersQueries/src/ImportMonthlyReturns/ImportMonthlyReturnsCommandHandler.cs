@@ -163,20 +163,7 @@ internal sealed class ImportMonthlyReturnsCommandHandler(IEmployerMonthlyReturns
                 ContactMail = agent?.Email ?? createdBy
             };
 
-            foreach (var document in request.AttachedFiles?.Skip(1) ?? [])
-            {
-                monthlyReturn.EmployerSupportDocs.Add(new EmployerSupportDoc
-                {
-                    TaxAgentUtin = taxAgentUtin,
-                    TaxYear = taxYear,
-                    ReturnType = (int)ReturnTypes.Monthly,
-                    DocumentName = Path.GetFileNameWithoutExtension(document.FileName),
-                    FilePath = await fileStore.SaveAsync(document, UploadFolder, cancellationToken),
-                    FileName = Path.GetFileName(document.FileName),
-                    CreatedBy = createdBy,
-                    IsDeleted = false
-                });
-            }
+            monthlyReturn.EmployerSupportDocs.AddRange(await SupportDocs.SaveAsync(fileStore, request.AttachedFiles, UploadFolder, taxAgentUtin, taxYear, ReturnTypes.Monthly, null, createdBy, cancellationToken));
 
             await employerMonthlyReturnsRepository.AddAsync(monthlyReturn);
             unitOfWork.Set<EmployerMonthlyReturnSummary>().Add(new EmployerMonthlyReturnSummary

@@ -9,6 +9,7 @@ using Application.Abstractions.Messaging;
 using Application.Helper;
 using Domain.Application.Entities;
 using Domain.Application.Entities.Users;
+using Domain.Enums;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -81,6 +82,7 @@ internal sealed class ImportWithHoldingReturnCommandHandler(IWithholdingReturnRe
                 });
             }
 
+            unitOfWork.Set<EmployerSupportDoc>().AddRange(await SupportDocs.SaveAsync(fileStore, request.AttachedFiles, "withholding-returns", taxAgentUtin, parameters.TaxYear, ReturnTypes.Withholding, parameters.SupportDocName, userContext.Email, cancellationToken));
             await withholdingReturnRepository.SaveChangesAsync(cancellationToken);
             return new MessageClass { StatusId = 1, Message = $"{rows.Count} withholding return rows filed under {reference}.", Data = reference };
         }

@@ -104,15 +104,9 @@ internal sealed class ImportEmployerAnnualReturnCommandHandler(
 
             lines.ForEach(x => x.EmployerReturnsId = header.Id);
             unitOfWork.Set<EmployerAnnualReturns>().AddRange(lines);
-            foreach (var document in request.AttachedFiles?.Skip(1) ?? [])
-            {
-                unitOfWork.Set<EmployerSupportDoc>().Add(new EmployerSupportDoc
-                {
-                    TaxAgentUtin = agentUtin, TaxYear = request.TaxYear, ReturnType = (int)ReturnTypes.Annual, EmployerReturnsId = header.Id,
-                    DocumentName = request.SupportDocName ?? document.FileName, FileName = document.FileName, IsDeleted = false,
-                    FilePath = await fileStore.SaveAsync(document, "AnnualReturnDocs", cancellationToken)
-                });
-            }
+            var documents = await SupportDocs.SaveAsync(fileStore, request.AttachedFiles, "AnnualReturnDocs", agentUtin, request.TaxYear, ReturnTypes.Annual, request.SupportDocName, userContext.Email, cancellationToken);
+            documents.ForEach(x => x.EmployerReturnsId = header.Id);
+            unitOfWork.Set<EmployerSupportDoc>().AddRange(documents);
 
             await unitOfWork.SaveChangesAsync(cancellationToken);
             return new MessageClass { StatusId = 1, Message = $"Annual return for {request.TaxYear} filed with {lines.Count} lines.", Data = header.Id };

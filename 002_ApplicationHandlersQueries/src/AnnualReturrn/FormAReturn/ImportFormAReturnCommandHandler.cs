@@ -97,6 +97,7 @@ internal sealed class ImportFormAReturnCommandHandler(IUnitOfWork unitOfWork, IE
                 var createdAt = DateTime.UtcNow;
                 var agentName = $"{agent.FirstName} {agent.LastName}".Trim();
                 unitOfWork.Set<EmployerFormAReturns>().AddRange(staged.Select(line => FileLine(line, agentName, savedPath, request.File.FileName, createdAt)));
+                unitOfWork.Set<EmployerSupportDoc>().AddRange(await SupportDocs.SaveAsync(fileStore, request.AttachedFiles, "FormAReturnDocs", taxAgentUtin, request.TaxYear, ReturnTypes.FormAReturns, null, userContext.Email, cancellationToken));
             }
 
             await unitOfWork.SaveChangesAsync(cancellationToken);
