@@ -69,6 +69,7 @@ public sealed class FormAReturnTests(ApiFactory factory)
 
         foreach (var route in new[] { "get-formA-returns-list", "get-formA-return-details", "get-formA-return-summary", "get-all-annual-formA-return" })
         {
+            Assert.Equal(HttpStatusCode.Unauthorized, (await factory.CreateClient().PostAsJsonAsync($"api/v1/{route}", new { })).StatusCode);
             var own = await ListAsync(first, route);
             var row = Assert.Single(own);
             Assert.Equal(firstUtin, (string)row["taxAgentUtin"]);

@@ -65,6 +65,7 @@ public sealed class WithholdingReturnTests(ApiFactory factory)
         Assert.Equal(45000m, line.GetProperty("totalWhtAmount").GetDecimal());
         Assert.Equal("April", line.GetProperty("monthName").GetString());
         Assert.Equal(reference, Assert.Single(returns.EnumerateArray()).GetProperty("whtTransReferenceNumber").GetString());
+        Assert.Equal(HttpStatusCode.Unauthorized, (await factory.CreateClient().PostAsJsonAsync("api/v1/get-withholding-returns", new { TaxYear = "2024" })).StatusCode);
     }
 
     [Theory]

@@ -36,6 +36,7 @@ public sealed class AllFormAReturnSummary : IEndpoint
 
 
             })
+            .RequireAuthorization()
             .WithName("FormAReturn")
             .WithTags("Returns")
             .Produces(200)

@@ -29,6 +29,7 @@ public sealed class AnnualReturnsUnderRemittanceNotice : IEndpoint
                 return result.MatchWithValue(id => Results.Ok(id),
                     _ => Application.Abstractions.ExceptionHandlers.CustomResults.Problem(result));
             })
+            .RequireAuthorization(policy => policy.RequireRole("Admin"))
             .WithName(nameof(AnnualReturnsUnderRemittanceNotice))
             .WithTags("Admin")
             .Produces<byte[]>()
