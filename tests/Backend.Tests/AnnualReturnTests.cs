@@ -92,16 +92,19 @@ public sealed class AnnualReturnTests(ApiFactory factory)
     {
         var (client, utin) = await AgentAsync();
         var id = (await Json(await UploadAsync(client, Sheet(Headings, Lines), 2033, 2))).GetProperty("data").GetInt64();
-        await Db(async db => { (await db.Set<EmployerReturns>().SingleAsync(x => x.Id == id)).VerifiedAmountPaid = verified; return await db.SaveChangesAsync(); });
+        await Db(async db => { var header = await db.Set<EmployerReturns>().SingleAsync(x => x.Id == id); (header.VerifiedAmountPaid, header.CreatedAt) = (verified, new DateTime(2034, 1, 31, 10, 0, 0)); return await db.SaveChangesAsync(); });
         var admin = await factory.SignedInClientAsync();
 
         var review = (await Post(admin, "get-all-annual-review-returns-list", new { taxYear = "2033" })).EnumerateArray().Single(x => x.GetProperty("taxAgentUtin").GetString() == utin);
         Assert.Equal((underDeduction, underRemittance), (review.GetProperty("underDeduction").GetString(), review.GetProperty("underRemittance").GetString()));
+        Assert.False(review.GetProperty("isLateFine").GetBoolean());
 
         var notice = await Post(admin, "annual-return-underRemittance-notice", new { SentString = "today", ReferenceNumber = utin, EmailAddress = "x@y.z", TaxYear = 2033, ReportVersion = "1" });
         var sheet = new XSSFWorkbook(new MemoryStream(notice.GetBytesFromBase64())).GetSheetAt(0);
         var cells = Enumerable.Range(1, sheet.LastRowNum).ToDictionary(r => sheet.GetRow(r).GetCell(0).StringCellValue, r => sheet.GetRow(r).GetCell(1).StringCellValue);
         Assert.Equal((underDeduction, underRemittance), (cells["Under-deduction"], cells["Under-remittance"]));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await factory.CreateClient().PostAsJsonAsync("api/v1/annual-return-underRemittance-notice", new { ReferenceNumber = utin, TaxYear = 2033 })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.PostAsJsonAsync("api/v1/annual-return-underRemittance-notice", new { ReferenceNumber = utin, TaxYear = 2033 })).StatusCode);
         var unknown = await admin.PostAsJsonAsync("api/v1/annual-return-underRemittance-notice", new { ReferenceNumber = "no-such-utin", TaxYear = 2033 });
         Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
     }
@@ -110,7 +113,8 @@ public sealed class AnnualReturnTests(ApiFactory factory)
     [InlineData(2041, null, false)]
     [InlineData(2001, null, true)]
     [InlineData(2042, "2000-06-30", true)]
-    public async Task Late_returns_follow_the_years_fine_date_or_31_January(int year, string fineDate, bool late)
+    [InlineData(2043, null, false, "2044-01-31T10:00:00")]
+    public async Task Late_returns_follow_the_years_fine_date_or_31_January(int year, string fineDate, bool late, string filedAt = null)
     {
         var (client, utin) = await AgentAsync();
         await Db(db =>
@@ -120,7 +124,7 @@ public sealed class AnnualReturnTests(ApiFactory factory)
                 db.Set<LateSubmissionFine>().Add(new LateSubmissionFine { Year = year, FinalSubmissionDate = DateTime.Parse(fineDate), IsActive = true });
             }
 
-            db.Set<EmployerReturns>().Add(new EmployerReturns { TaxAgentUtin = utin, TaxYear = year, ReturnType = 1, IsDeleted = false });
+            db.Set<EmployerReturns>().Add(new EmployerReturns { TaxAgentUtin = utin, TaxYear = year, ReturnType = 1, IsDeleted = false, CreatedAt = filedAt is null ? DateTime.UtcNow : DateTime.Parse(filedAt) });
             return db.SaveChangesAsync();
         });
 

@@ -37,7 +37,7 @@ internal sealed class GetAnnualReturnsSubmittedLateQueryHandler(
                 TaxAgentName = x.TaxAgentName,
                 TaxYear = x.TaxYear,
                 SubmittedOn = x.CreatedAt.ToString("dd MMM yyyy hh:mm:ss tt", DateTimeFormatInfo.InvariantInfo),
-                IsLateFine = x.CreatedAt > finalDate
+                IsLateFine = x.CreatedAt.Date > finalDate
             }).ToList();
 
             return new Response<IQueryable<AnnualReturnsSubmittedReviewDto>>(result.AsQueryable());

@@ -147,7 +147,7 @@ internal sealed class GetAllAnnualReviewReturnsListQueryHandler(
                     TaxDeducted = a.TaxDeducted.ToString("N", CultureInfo.InvariantCulture),
                     TotalLiability = totalLiability.ToString("N", CultureInfo.InvariantCulture),
                     VerifiedAmountPaid = verifiedAmountPaid.ToString("N", CultureInfo.InvariantCulture),
-                    IsLateFine = a.IsLateFine > finalDate
+                    IsLateFine = a.IsLateFine.Date > finalDate
                 } ;
             });
 
