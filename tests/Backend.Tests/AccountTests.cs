@@ -107,6 +107,7 @@ public sealed class AccountTests(ApiFactory factory)
 
         var all = await Json(Post(admin, "users/get-all-users", new { loadOptions = new { filter = new[] { "email", "=", email }, take = 10 } }));
         Assert.Equal(id, all.GetProperty("data")[0].GetProperty("id").GetString());
+        Assert.Contains(email, (await Json(Post(admin, "users/get-all-users", new { }))).GetProperty("data").EnumerateArray().Select(u => u.GetProperty("email").GetString()));
         var payers = (await Json(Post(admin, "users/get-all-self-service-users", new { }))).EnumerateArray().Select(u => u.GetProperty("email").GetString()).ToList();
         Assert.Contains(email, payers);
         Assert.DoesNotContain(ApiFactory.AdminEmail, payers);

@@ -20,8 +20,8 @@ internal sealed class GetAllUsers : IEndpoint
                 {
                     var query = new GetAllUserQuery
                     {
-                        PageNumber = loadOptions.LoadOptions.Take > 0 ? loadOptions.LoadOptions.Skip / loadOptions.LoadOptions.Take + 1 : 1,
-                        PageSize = loadOptions.LoadOptions.Take
+                        PageNumber = loadOptions.LoadOptions?.Take > 0 ? loadOptions.LoadOptions.Skip / loadOptions.LoadOptions.Take + 1 : 1,
+                        PageSize = loadOptions.LoadOptions?.Take ?? 0
                     };
 
                     var result = await sender.Send(query, cancellationToken);
