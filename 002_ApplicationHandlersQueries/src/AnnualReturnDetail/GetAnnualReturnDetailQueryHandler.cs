@@ -143,7 +143,7 @@ namespace Application.Handlers.Queries.AnnualReturnDetail
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex.Message, "Error occurred while fetching GetAnnualReturnDetailQueryHandler.");
+                _logger.LogError(ex, "Error occurred while fetching GetAnnualReturnDetailQueryHandler.");
 
                 return SharedKernel.Errors.Infrastructure.DatabaseError(string.Empty, "Failed to process request");
             }
