@@ -38,6 +38,11 @@ internal sealed class ImportMonthlyReturnsCommandHandler(IEmployerMonthlyReturns
                 return Errors.Common.Validation("TaxYear", "Tax year is required.");
             }
 
+            if (request.File is null)
+            {
+                return Errors.Common.Validation("File", "Kindly attach the monthly return sheet.");
+            }
+
             var month = await unitOfWork.Set<Months>().FirstOrDefaultAsync(m => m.MonthId == request.MonthId, cancellationToken);
             if (month is null)
             {

@@ -27,9 +27,9 @@ public sealed class ImportFormAReturns : IEndpoint
             HttpRequest request, ISender sender,
             CancellationToken cancellationToken) =>
         {
-            // Reading Form needs a form content type, and index 0 throws when no file was
-            // uploaded; the first file is also still included in AttachedFiles.
-            var file = request.Form.Files[0];
+            // Reading Form needs a form content type; the first file is also still included in
+            // AttachedFiles.
+            var file = request.Form.Files.FirstOrDefault();
             var attachedFiles = request.Form.Files;
             
             // An absent header gives an empty string; invalid JSON makes DeserializeObject throw

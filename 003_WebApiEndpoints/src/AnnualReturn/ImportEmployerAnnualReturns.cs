@@ -17,9 +17,8 @@ public sealed class ImportEmployerAnnualReturns : IEndpoint
     public void MapEndpoint(IEndpointRouteBuilder app) =>
         app.MapPost("api/v{version:apiVersion}/import-annual-return", async (HttpRequest request, ISender sender, CancellationToken cancellationToken) =>
         {
-            // The first uploaded file is taken as the return itself; an empty form makes this
-            // index throw.
-            var file = request.Form.Files[0];
+            // The first uploaded file is taken as the return itself.
+            var file = request.Form.Files.FirstOrDefault();
             // The whole file collection, including the first file, is also passed on as
             // attachments.
             var attachedFiles = request.Form.Files;

@@ -26,7 +26,7 @@ public sealed class ImportMonthlyReturns : IEndpoint
         app
             .MapPost("api/v{version:apiVersion}/import-monthly-return", async (HttpRequest request, ISender sender, CancellationToken cancellationToken) =>
             {
-                var file = request.Form.Files[0];
+                var file = request.Form.Files.FirstOrDefault();
                 var attachedFile = request.Form.Files;
 
                 var selectedFormTaxYear = request.Headers["selectedReturnParameters"].ToString();

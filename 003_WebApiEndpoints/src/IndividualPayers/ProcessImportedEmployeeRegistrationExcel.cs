@@ -16,9 +16,8 @@ internal class ProcessImportedEmployeeRegistrationExcel : IEndpoint
         _ = app.MapPost("api/v{version:apiVersion}/process-imported-employee-registration"
             , async (HttpRequest request, ISender sender, CancellationToken cancellationToken) =>
             {
-                // Only the first uploaded file is used. A request with no files throws here before
-                // the handler runs, so the client gets no 400 problem response.
-                var file = request.Form.Files[0];
+                // Only the first uploaded file is used.
+                var file = request.Form.Files.FirstOrDefault();
                 var command = new ProcessImportedEmployeeRegistrationCommand
                 {
                     File = file

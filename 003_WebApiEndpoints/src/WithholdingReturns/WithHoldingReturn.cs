@@ -9,7 +9,7 @@ namespace Web.Api.Endpoints.WithholdingReturns
             app.MapPost("api/v{version:apiVersion}/import-with-holding-return", async (HttpRequest request, ISender sender,
                 CancellationToken cancellationToken) =>
             {
-                var file = request.Form.Files[0];
+                var file = request.Form.Files.FirstOrDefault();
                 // Extract multiple attachments
                 var attachedFiles = request.Form.Files;
 

@@ -43,6 +43,11 @@ internal sealed class ImportEmployerAnnualReturnCommandHandler(
                 return Errors.Common.Validation("AnnualReturn.TaxYear", "Tax year is required.");
             }
 
+            if (request.File is null)
+            {
+                return Errors.Common.Validation("AnnualReturn.File", "Kindly attach the annual return sheet.");
+            }
+
             // An admin has no UTIN of their own and files for the payer named in the header.
             var agentUtin = string.IsNullOrEmpty(userContext.Utin) ? request.PayerUtin : userContext.Utin;
             if (string.IsNullOrEmpty(agentUtin))

@@ -53,6 +53,10 @@ internal sealed class ProcessImportedEmployeeRegistrationCommandHandler : IComma
             {
                 return Errors.Common.Validation("Employer", "Only an approved tax agent can register staff");
             }
+            if (request.File is null)
+            {
+                return Errors.Common.Validation("File", "Kindly attach the employee registration sheet.");
+            }
 
             var path = await _fileStore.SaveAsync(request.File, "EmployeeRegistration", cancellationToken);
             var sheet = ExcelImport.ReadChecked(_excelUtility, path, _appSettings.EmployeeRegistrationTemplateName);
