@@ -24,6 +24,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.IdentityModel.Tokens;
 using NPOI.XSSF.UserModel;
 
@@ -109,7 +110,7 @@ public static class DependencyInjection
         }
 
         // The upload templates' header rows are the ExcelStructure rows that uploads are checked against.
-        var templateFolder = Path.Combine(Directory.GetCurrentDirectory(), "TemplateFolders");
+        var templateFolder = Path.Combine(scope.ServiceProvider.GetRequiredService<IHostEnvironment>().ContentRootPath, "TemplateFolders");
         foreach (var template in Directory.Exists(templateFolder) ? Directory.GetFiles(templateFolder, "*.xlsx") : [])
         {
             var excelName = Path.GetFileNameWithoutExtension(template);

@@ -23,7 +23,7 @@ public sealed class DownloadFormAReturnsTemplate : IEndpoint
                     return Results.Problem("Template filename not configured.", statusCode: StatusCodes.Status400BadRequest);
                 }
 
-                var filePath = Path.Combine(Directory.GetCurrentDirectory(), "TemplateFolders", fileName);
+                var filePath = Path.Combine(env.ContentRootPath, "TemplateFolders", fileName);
 
                 if (!File.Exists(filePath))
                 {

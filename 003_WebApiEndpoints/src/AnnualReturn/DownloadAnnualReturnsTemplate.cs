@@ -25,7 +25,7 @@ public sealed class DownloadAnnualReturnsTemplate : IEndpoint
                         if (string.IsNullOrEmpty(templateFileName))
                             return Results.Problem("Template filename not configured.", statusCode: 400);
 
-                        var path = Path.Combine(Directory.GetCurrentDirectory(), "TemplateFolders", templateFileName);
+                        var path = Path.Combine(env.ContentRootPath, "TemplateFolders", templateFileName);
                         if (!File.Exists(path))
                             return Results.Problem("Template file not found.", statusCode: 404);
 

@@ -19,7 +19,7 @@ public sealed class DownloadEmployeeRegTemplate : IEndpoint
                         return Results.Problem("Template filename not configured.", statusCode: 400);
                     }
 
-                    string filePath = Path.Combine(Directory.GetCurrentDirectory(), "TemplateFolders", fileName);
+                    string filePath = Path.Combine(env.ContentRootPath, "TemplateFolders", fileName);
                     if (!File.Exists(filePath))
                     {
                         return Results.Problem("Template file not found.", statusCode: 404);

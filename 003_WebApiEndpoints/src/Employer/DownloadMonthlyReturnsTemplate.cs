@@ -25,9 +25,8 @@ public sealed class DownloadMonthlyReturnsTemplate : IEndpoint
                 {
                     return Results.Problem("Template filename not configured.",statusCode: StatusCodes.Status400BadRequest);
                 }
-                // The path is resolved from the process working directory, not the content root.
-                // The template folder must sit where the host is launched from.
-                var root  = Directory.GetCurrentDirectory();
+                // The path is resolved from the content root, not the process working directory.
+                var root  = env.ContentRootPath;
                 var filePath = Path.Combine(root, "TemplateFolders", fileName);
 
                 if (!System.IO.File.Exists(filePath))
