@@ -4,7 +4,7 @@ using Application.Models.Withholding;
 using ErrorOr;
 using MediatR;
 
-namespace Application.Handlers.Queries.GetWithHoldingeturnSummary;
+namespace Application.Handlers.Queries.GetWithHoldingReturnSummary;
 
 public class GetWithHoldingReturnQuery : IQuery<Response<IQueryable<WithholdingResponse>>>
 {

@@ -6,7 +6,7 @@ using ErrorOr;
 using Microsoft.Extensions.Logging;
 using SharedKernel;
 
-namespace Application.Handlers.Queries.GetWithHoldingeturnSummary;
+namespace Application.Handlers.Queries.GetWithHoldingReturnSummary;
 
 internal sealed class GetWithHoldingReturnQueryHandler(IWithholdingReturnRepository withholdingReturnRepository, ILogger<GetWithHoldingReturnQueryHandler> logger)
     : IQueryHandler<GetWithHoldingReturnQuery, Response<IQueryable<WithholdingResponse>>>

@@ -3,7 +3,7 @@ using Application.Abstractions.EntityRepositories.Month;
 using Application.Abstractions.EntityRepositories.Returns;
 using Application.Abstractions.EntityRepositories.Users;
 using Application.Abstractions.Messaging;
-using Application.Handlers.Queries.GetWithHoldingeturnSummary;
+using Application.Handlers.Queries.GetWithHoldingReturnSummary;
 using Application.Helper;
 using Application.Models.Withholding;
 using ErrorOr;

@@ -1,6 +1,6 @@
 using System.Threading;
 using Application.Abstractions.ExceptionHandlers;
-using Application.Handlers.Commands.AnnualReturrn.FormAReturn;
+using Application.Handlers.Commands.AnnualReturn.FormAReturn;
 using Application.Helper;
 using Application.Models;
 using Asp.Versioning.Conventions;

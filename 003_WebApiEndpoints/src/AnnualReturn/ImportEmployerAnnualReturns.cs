@@ -1,5 +1,5 @@
 using Application.Abstractions.ExceptionHandlers;
-using Application.Handlers.Commands.AnnualReturrn.FormAReturn;
+using Application.Handlers.Commands.AnnualReturn.FormAReturn;
 using Application.Models;
 using MediatR;
 using Microsoft.AspNetCore.Http;

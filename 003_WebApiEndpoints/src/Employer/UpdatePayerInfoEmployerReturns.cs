@@ -1,5 +1,5 @@
 using Application.Abstractions.ExceptionHandlers;
-using Application.Handlers.Commands.AnnualReturrn.EmployerAnnualReturn;
+using Application.Handlers.Commands.AnnualReturn.EmployerAnnualReturn;
 using Application.Handlers.Queries.DataForm.ValidateDataFormSubmission;
 using Application.Helper;
 using Application.Models;

@@ -1,4 +1,4 @@
-using Application.Handlers.Commands.AnnualReturrn.WithdrawSubmittedAnnualReturn;
+using Application.Handlers.Commands.AnnualReturn.WithdrawSubmittedAnnualReturn;
 using Application.Models;
 using Microsoft.AspNetCore.Mvc;
 

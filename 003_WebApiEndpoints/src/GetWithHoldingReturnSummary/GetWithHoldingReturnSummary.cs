@@ -1,5 +1,5 @@
 using Application.Abstractions.ExceptionHandlers;
-using Application.Handlers.Queries.GetWithHoldingeturnSummary;
+using Application.Handlers.Queries.GetWithHoldingReturnSummary;
 using Application.Models;
 using Asp.Versioning.Conventions;
 using DevExtreme.AspNet.Data;

@@ -1,4 +1,4 @@
-using Application.Handlers.Commands.Payers.ProcessImportedEmoployee;
+using Application.Handlers.Commands.Payers.ProcessImportedEmployee;
 using Asp.Versioning.Conventions;
 using MediatR;
 using Web.Api.Extensions;

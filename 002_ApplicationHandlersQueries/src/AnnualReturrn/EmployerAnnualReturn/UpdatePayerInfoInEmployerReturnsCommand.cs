@@ -1,7 +1,7 @@
 using Application.Abstractions.Messaging;
 using SharedKernel;
 
-namespace Application.Handlers.Commands.AnnualReturrn.EmployerAnnualReturn;
+namespace Application.Handlers.Commands.AnnualReturn.EmployerAnnualReturn;
 
 public class UpdatePayerInfoInEmployerReturnsCommand : ICommand<MessageClass>
 {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SharedKernel;
 
-namespace Application.Handlers.Commands.AnnualReturrn.EmployerAnnualReturn;
+namespace Application.Handlers.Commands.AnnualReturn.EmployerAnnualReturn;
 
 internal sealed class UpdatePayerInfoInEmployerReturnsCommandHandler(
     IEmployerReturnRepository employerReturnRepository,

@@ -2,7 +2,7 @@ using Application.Abstractions.Messaging;
 using Microsoft.AspNetCore.Http;
 using SharedKernel;
 
-namespace Application.Handlers.Commands.AnnualReturrn.FormAReturn;
+namespace Application.Handlers.Commands.AnnualReturn.FormAReturn;
 
 public class ImportEmployerAnnualReturnCommand : ICommand<MessageClass>
 {

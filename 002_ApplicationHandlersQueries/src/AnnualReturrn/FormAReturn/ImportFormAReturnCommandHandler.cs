@@ -14,7 +14,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using SharedKernel;
 
-namespace Application.Handlers.Commands.AnnualReturrn.FormAReturn;
+namespace Application.Handlers.Commands.AnnualReturn.FormAReturn;
 
 internal sealed class ImportFormAReturnCommandHandler(IUnitOfWork unitOfWork, IExcelUtility excelUtility, IFileStore fileStore,
     IUserContext userContext, IOptions<AppSettings> appSettings, ILogger<ImportFormAReturnCommandHandler> logger)

@@ -1,6 +1,6 @@
 using Application.Abstractions.Messaging;
 
-namespace Application.Handlers.Commands.AnnualReturrn.WithdrawSubmittedAnnualReturn;
+namespace Application.Handlers.Commands.AnnualReturn.WithdrawSubmittedAnnualReturn;
 
 public class WithdrawSubmittedAnnualReturnByYearCommand : ICommand<string>
 {

@@ -9,7 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SharedKernel;
 
-namespace Application.Handlers.Commands.AnnualReturrn.WithdrawSubmittedAnnualReturn;
+namespace Application.Handlers.Commands.AnnualReturn.WithdrawSubmittedAnnualReturn;
 
 internal sealed class WithdrawSubmittedAnnualReturnByYearCommandHandler(
     IUnitOfWork unitOfWork,

@@ -2,7 +2,7 @@ using Application.Abstractions.Messaging;
 using Microsoft.AspNetCore.Http;
 using SharedKernel;
 
-namespace Application.Handlers.Commands.Payers.ProcessImportedEmoployee;
+namespace Application.Handlers.Commands.Payers.ProcessImportedEmployee;
 
 public class ProcessImportedEmployeeRegistrationCommand : ICommand<MessageClass>
 {

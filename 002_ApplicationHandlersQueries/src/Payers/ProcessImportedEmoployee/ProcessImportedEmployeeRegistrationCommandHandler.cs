@@ -15,7 +15,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using SharedKernel;
 
-namespace Application.Handlers.Commands.Payers.ProcessImportedEmoployee;
+namespace Application.Handlers.Commands.Payers.ProcessImportedEmployee;
 
 internal sealed class ProcessImportedEmployeeRegistrationCommandHandler : ICommandHandler<ProcessImportedEmployeeRegistrationCommand, MessageClass>
 {
