@@ -30,7 +30,7 @@ namespace Application.Handlers.Queries.AnnualReturnDetail
         private readonly IUserContext _userContext;
         private readonly IEmployerSupportRepository _employerSupportRepository;
         private readonly IEmployerMonthlyReturnsRepository _employerMonthlyReturnsRepository;
-        private readonly IUserRespository _userRespository;
+        private readonly IUserRespository _userRepository;
         private readonly IDapperFactory _dapperFactory;
         private readonly AppSettings _appSettings;
         private readonly IEmployerReturnRepository _employerReturnRepository;
@@ -44,7 +44,7 @@ namespace Application.Handlers.Queries.AnnualReturnDetail
             IEmployerReturnRepository employerReturnRepository,
              IEmployerSupportRepository employerSupportRepository,
              IEmployerMonthlyReturnsRepository employerMonthlyReturnsRepository,
-             IUserRespository userRespository,
+             IUserRespository userRepository,
              IDapperFactory dapperFactory,
              IOptions<AppSettings> appSettings)
         {
@@ -52,7 +52,7 @@ namespace Application.Handlers.Queries.AnnualReturnDetail
             _userContext = userContext;
             _employerSupportRepository = employerSupportRepository;
             _employerMonthlyReturnsRepository= employerMonthlyReturnsRepository;
-            _userRespository = userRespository;
+            _userRepository = userRepository;
             _dapperFactory = dapperFactory;
             _appSettings = appSettings.Value;
             _employerReturnRepository = employerReturnRepository;
@@ -73,12 +73,12 @@ namespace Application.Handlers.Queries.AnnualReturnDetail
 
                 // Matches the requested return only if it belongs to the current agent; otherwise
                 // the list is empty.
-                var list = _employerReturnRepository
+                var annualReturns = _employerReturnRepository
                     .Get(x => x.Id==request.EmployerReturnsId && x.TaxAgentUtin == taxAgentUtin);
 
             
 
-                returnObj.AnnualReturnList = list.AsQueryable();
+                returnObj.AnnualReturnList = annualReturns.AsQueryable();
                 returnObj.EmployerSupportDocList = _employerSupportRepository
                     .Get(x => x.TaxAgentUtin == taxAgentUtin && x.TaxYear == request.TaxYear && x.ReturnType == (long)1 && x.IsDeleted==false);
 
@@ -101,12 +101,12 @@ namespace Application.Handlers.Queries.AnnualReturnDetail
                 // TotalTaxDeducted is part of the key, so each group holds rows with the same
                 // amount. Its sum is amount times count, e.g. three rows of 500 in one period give
                 // Count 3 and "1,500.00".
-                var list2 = _employerMonthlyReturnsRepository
+                var monthlyGroups = _employerMonthlyReturnsRepository
                   .Get(x => x.TaxYear == request.TaxYear && x.IsDeleted == false && x.TaxAgentUtin == taxAgentUtin)
                   .GroupBy(v => new { v.TaxAgentName, v.TaxAgentUtin, v.TaxYear, v.TotalTaxDeducted, v.PeriodId });
                 // The formatted sum uses the current culture in its last step, unlike
                 // AnnualAmount, so its separators follow the server culture.
-                var details = list2.Select(grp => new
+                var details = monthlyGroups.Select(grp => new
                 {
                     TaxAgentName = grp.Key.TaxAgentName,
                     TaxAgentUtin = grp.Key.TaxAgentUtin,
