@@ -6,6 +6,7 @@ using Application.Dapper;
 using Application.Helper;
 using Application.Models.EmployerReturn;
 using Domain.Application.Entities;
+using Domain.Enums;
 using ErrorOr;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
@@ -80,7 +81,7 @@ namespace Application.Handlers.Queries.AnnualReturnDetail
 
                 returnObj.AnnualReturnList = annualReturns.AsQueryable();
                 returnObj.EmployerSupportDocList = _employerSupportRepository
-                    .Get(x => x.TaxAgentUtin == taxAgentUtin && x.TaxYear == request.TaxYear && x.ReturnType == (long)1 && x.IsDeleted==false);
+                    .Get(x => x.TaxAgentUtin == taxAgentUtin && x.TaxYear == request.TaxYear && x.ReturnType == (int)ReturnTypes.Annual && x.IsDeleted==false);
 
                 // The filter already fixes one Utin, so grouping gives at most one group holding
                 // the year's total.
