@@ -38,7 +38,6 @@ internal class GetAllFormAReturnListQueryHandler : IQueryHandler<GetAllFormARetu
         {
             List<EmployerFormAReturnsDto> FormAReturnDtos = new List<EmployerFormAReturnsDto>();
             var email = _userContext.Email;
-            var userId = _userContext.Utin;
             var user = await _userRepository.GetByEmailAsync(email);
             // If no user record matches the signed-in email, NotFound is returned before any
             // returns are read.
@@ -57,7 +56,7 @@ internal class GetAllFormAReturnListQueryHandler : IQueryHandler<GetAllFormARetu
                 // CreatedAt is part of the group key, so an agent whose returns were created at
                 // two different times gets two rows, each with its own totals. StaffCount is the
                 // number of return rows in that group. Deleted returns are left out.
-                FormAReturnDtos = await _employerFormAReturnsRepository.Get(x => x.Year == Convert.ToString(usedTaxYear) && x.IsDeleted == false)
+                FormAReturnDtos = await _employerFormAReturnsRepository.Get(x => x.Year == usedTaxYear && x.IsDeleted == false)
                 .GroupBy(x => new
                 {
                     TaxAgentUtins = x.TaxAgentUtin,
@@ -81,7 +80,7 @@ internal class GetAllFormAReturnListQueryHandler : IQueryHandler<GetAllFormARetu
             else
             {
                 // Same projection as above, limited to the user's own agent.
-                FormAReturnDtos = await _employerFormAReturnsRepository.Get(x => x.Year == Convert.ToString(usedTaxYear) && x.IsDeleted == false && x.TaxAgentUtin == taxAgentUtin)
+                FormAReturnDtos = await _employerFormAReturnsRepository.Get(x => x.Year == usedTaxYear && x.IsDeleted == false && x.TaxAgentUtin == taxAgentUtin)
                 .GroupBy(x => new
                 {
                     TaxAgentUtins = x.TaxAgentUtin,
