@@ -59,17 +59,17 @@ internal class GetAllFormAReturnListQueryHandler : IQueryHandler<GetAllFormARetu
                 FormAReturnDtos = await _employerFormAReturnsRepository.Get(x => x.Year == usedTaxYear && x.IsDeleted == false)
                 .GroupBy(x => new
                 {
-                    TaxAgentUtins = x.TaxAgentUtin,
-                    TaxAgentNames = x.TaxAgentName,
-                    Years = x.Year,
-                    CreatedOns = x.CreatedAt,
+                    TaxAgentUtin = x.TaxAgentUtin,
+                    TaxAgentName = x.TaxAgentName,
+                    Year = x.Year,
+                    CreatedAt = x.CreatedAt,
                 })
                 .Select(v => new EmployerFormAReturnsDto()
                 {
-                    TaxAgentUtin = v.Key.TaxAgentUtins,
-                    TaxAgentName = v.Key.TaxAgentNames,
-                    Year = v.Key.Years,
-                    CreatedOnFormated = v.Key.CreatedOns.ToString("dd MMM yyyy hh:mm:ss tt", DateTimeFormatInfo.InvariantInfo),
+                    TaxAgentUtin = v.Key.TaxAgentUtin,
+                    TaxAgentName = v.Key.TaxAgentName,
+                    Year = v.Key.Year,
+                    CreatedOnFormated = v.Key.CreatedAt.ToString("dd MMM yyyy hh:mm:ss tt", DateTimeFormatInfo.InvariantInfo),
                     TotalIncome = v.Sum(c => c.TotalIncome),
                     TotalFormAMonthIncomeFormated = Convert.ToDecimal(Convert.ToDecimal(v.Sum(f => f.TotalIncome)).ToString(CultureInfo.InvariantCulture)).ToString("N"),
                     TotalFormAMonthTaxComputedFormated = Convert.ToDecimal(Convert.ToDecimal(v.Sum(f => f.TaxPayable)).ToString(CultureInfo.InvariantCulture)).ToString("N"),
@@ -83,17 +83,17 @@ internal class GetAllFormAReturnListQueryHandler : IQueryHandler<GetAllFormARetu
                 FormAReturnDtos = await _employerFormAReturnsRepository.Get(x => x.Year == usedTaxYear && x.IsDeleted == false && x.TaxAgentUtin == taxAgentUtin)
                 .GroupBy(x => new
                 {
-                    TaxAgentUtins = x.TaxAgentUtin,
-                    TaxAgentNames = x.TaxAgentName,
-                    Years = x.Year,
-                    CreatedOns = x.CreatedAt,
+                    TaxAgentUtin = x.TaxAgentUtin,
+                    TaxAgentName = x.TaxAgentName,
+                    Year = x.Year,
+                    CreatedAt = x.CreatedAt,
                 })
                 .Select(v => new EmployerFormAReturnsDto()
                 {
-                    TaxAgentUtin = v.Key.TaxAgentUtins,
-                    TaxAgentName = v.Key.TaxAgentNames,
-                    Year = v.Key.Years,
-                    CreatedOnFormated = v.Key.CreatedOns.ToString("dd MMM yyyy hh:mm:ss tt", DateTimeFormatInfo.InvariantInfo),
+                    TaxAgentUtin = v.Key.TaxAgentUtin,
+                    TaxAgentName = v.Key.TaxAgentName,
+                    Year = v.Key.Year,
+                    CreatedOnFormated = v.Key.CreatedAt.ToString("dd MMM yyyy hh:mm:ss tt", DateTimeFormatInfo.InvariantInfo),
                     TotalIncome = v.Sum(c => c.TotalIncome),
                     TotalFormAMonthIncomeFormated = Convert.ToDecimal(Convert.ToDecimal(v.Sum(f => f.TotalIncome)).ToString(CultureInfo.InvariantCulture)).ToString("N"),
                     TotalFormAMonthTaxComputedFormated = Convert.ToDecimal(Convert.ToDecimal(v.Sum(f => f.TaxPayable)).ToString(CultureInfo.InvariantCulture)).ToString("N"),
