@@ -18,20 +18,20 @@ internal class GetWithholdingReturnListQueryHandler : IQueryHandler<GetWithholdi
     private readonly ILogger<GetWithholdingReturnListQueryHandler> _logger;
     private readonly IWithholdingReturnRepository _withholdingReturnRepository;
     private readonly IUserContext _userContext;
-    private readonly IUserRespository _userRespository;
+    private readonly IUserRespository _userRepository;
     private readonly IMonthsRepository _monthsRepository;
 
     public GetWithholdingReturnListQueryHandler(
         ILogger<GetWithholdingReturnListQueryHandler> logger, 
         IWithholdingReturnRepository withholdingReturnRepository,
         IUserContext userContext,
-        IUserRespository userRespository,
+        IUserRespository userRepository,
         IMonthsRepository monthsRepository)
     {
         _logger = logger;
         _withholdingReturnRepository = withholdingReturnRepository;
         _userContext = userContext;
-        _userRespository = userRespository;
+        _userRepository = userRepository;
         _monthsRepository = monthsRepository;
     }
     public async Task<ErrorOr<Response<IQueryable<WithholdingResponse>>>> Handle(GetWithholdingReturnListQuery request, CancellationToken cancellationToken)
@@ -50,36 +50,36 @@ internal class GetWithholdingReturnListQueryHandler : IQueryHandler<GetWithholdi
 
         try
         {
-            var user = await _userRespository.GetByIdAsync(request.taxAgentId.Value);
+            var user = await _userRepository.GetByIdAsync(request.taxAgentId.Value);
 
             if (user == null)
             {
                 return Error.NotFound("WithholdingReturn.FindUser", "No TaxAgent found");
             }
 
-            List<WithholdingResponse> listx = [];
+            List<WithholdingResponse> returns = [];
             if (request.FilterByFileUploaded == null || request.FilterByTaxRelief == null)
             {
-                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
+                returns = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
 
             }
             else if (request.FilterByFileUploaded.Value == false)
             {
-                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
+                returns = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
             }
             else if (request.FilterByFileUploaded.Value == true)
             {
-                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
+                returns = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value, request.FilterByFileUploaded, request.FilterByTaxRelief);
          
             }
             else
             {
-                listx = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value);
+                returns = await _withholdingReturnRepository.WithholdingReturnListAsync(request.isFinancial.Value, request.taxAgentId.Value, request.monthId.Value);
         
             }
 
-            listx = listx.Where(x => request.taxYear == null || x.TaxYear == request.taxYear).ToList();
-            return Response<IQueryable<WithholdingResponse>>.Success(listx.AsQueryable());
+            returns = returns.Where(x => request.taxYear == null || x.TaxYear == request.taxYear).ToList();
+            return Response<IQueryable<WithholdingResponse>>.Success(returns.AsQueryable());
         }
         catch (Exception ex)
         {
