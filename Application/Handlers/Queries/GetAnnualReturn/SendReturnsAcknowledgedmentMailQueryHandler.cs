@@ -64,14 +64,14 @@ internal sealed class SendReturnsAcknowledgedmentMailQueryHandler :
                 if (request.TypeOfReturn == ReturnTypes.Annual.ToString())
                 {
                     // All matching rows are loaded, though only the first one's CreatedAt is used.
-                    var existingReturn = await _employerAnnualReturnsRepository.Get(x => x.TaxAgentUtin == request.TaxAgentUtin && x.TaxYear == request.TaxYear)
+                    var existingReturns = await _employerAnnualReturnsRepository.Get(x => x.TaxAgentUtin == request.TaxAgentUtin && x.TaxYear == request.TaxYear)
                         .ToListAsync().ConfigureAwait(false);
-                    if (existingReturn.Any())
+                    if (existingReturns.Any())
                     {
                         // Any() above guarantees a row here. With no ordering, which row is first
                         // is up to the database.
-                        var returnsExist = existingReturn.FirstOrDefault();
-                        var submittedDate = returnsExist.CreatedAt;
+                        var firstReturn = existingReturns.FirstOrDefault();
+                        var submittedDate = firstReturn.CreatedAt;
                         // Hangfire serializes the call and its argument values when enqueuing, so
                         // only plain values are passed. Convert.ToInt32 throws on a value it
                         // cannot convert, and the catch below turns that into the generic error.
@@ -91,15 +91,15 @@ internal sealed class SendReturnsAcknowledgedmentMailQueryHandler :
                 }
                 else if (request.TypeOfReturn == ReturnTypes.Monthly.ToString())
                 {
-                    var returnsExistAndValid = await _unitOfWork.Set<EmployerMonthlyReturnSummary>().Include(x => x.Month)
+                    var summaries = await _unitOfWork.Set<EmployerMonthlyReturnSummary>().Include(x => x.Month)
                         .Where(x => x.TaxAgentUtin == request.TaxAgentUtin && x.TaxYear == request.TaxYear &&  x.Month.MonthName == request.Month).ToListAsync().ConfigureAwait(false);
-                    if (returnsExistAndValid.Any())
+                    if (summaries.Any())
                     {
-                        var returnsExistFirst = returnsExistAndValid.FirstOrDefault();
-                        var submittedDate = returnsExistFirst.CreatedOn;
-                        var monthSubmitted = returnsExistFirst.Narration;
-                        var monthSubmittedName = returnsExistFirst?.Month?.MonthName ?? "";
-                        BackgroundJob.Enqueue<ServiceScheduler>(x => x.SendReturnsAcknowledgedmentAsync(request.TaxAgentUtin, $"{monthSubmittedName} Monthly Return Acknowledgement.", request.TaxYear, submittedDate, $"{monthSubmitted}"));
+                        var firstSummary = summaries.FirstOrDefault();
+                        var submittedDate = firstSummary.CreatedOn;
+                        var narration = firstSummary.Narration;
+                        var monthSubmittedName = firstSummary?.Month?.MonthName ?? "";
+                        BackgroundJob.Enqueue<ServiceScheduler>(x => x.SendReturnsAcknowledgedmentAsync(request.TaxAgentUtin, $"{monthSubmittedName} Monthly Return Acknowledgement.", request.TaxYear, submittedDate, $"{narration}"));
                         result.StatusId = 1;
                         result.Message = $"Transaction has been initiated successfully.";
                         return result;
@@ -114,7 +114,7 @@ internal sealed class SendReturnsAcknowledgedmentMailQueryHandler :
                 }
                 else if (request.TypeOfReturn == ReturnTypes.Withholding.ToString())
                 {
-                    var returnsExistAndValid = await (from a in _withholdingReturnRepository.GetAll()
+                    var withholdings = await (from a in _withholdingReturnRepository.GetAll()
                                                       join b in _unitOfWork.Set<Months>()
                                                       on a.MonthId equals b.MonthId
                                                       where a.TaxAgentUtin == request.TaxAgentUtin && a.IsDeleted == false && a.WhtTransReferenceNumber == request.WhtTransReferenceNumber
@@ -129,12 +129,12 @@ internal sealed class SendReturnsAcknowledgedmentMailQueryHandler :
                                                       }).ToListAsync(cancellationToken);
 
 
-                    if (returnsExistAndValid.Any())
+                    if (withholdings.Any())
                     {
-                        var returnsExistAndValidFirst = returnsExistAndValid.FirstOrDefault();
-                        var submittedDate = returnsExistAndValidFirst.CreatedOn;
-                        var monthSubmitted = returnsExistAndValidFirst.MonthName;
-                        BackgroundJob.Enqueue<ServiceScheduler>(x => x.SendReturnsAcknowledgedmentAsync(returnsExistAndValidFirst.TaxAgentUtin, $"{monthSubmitted}, {returnsExistAndValidFirst.TaxYear} Withholding Return Acknowledgement.", Convert.ToInt32(returnsExistAndValidFirst.TaxYear), submittedDate, $"{monthSubmitted}, {returnsExistAndValidFirst.TaxYear} Withholding Return."));
+                        var firstWithholding = withholdings.FirstOrDefault();
+                        var submittedDate = firstWithholding.CreatedOn;
+                        var monthSubmitted = firstWithholding.MonthName;
+                        BackgroundJob.Enqueue<ServiceScheduler>(x => x.SendReturnsAcknowledgedmentAsync(firstWithholding.TaxAgentUtin, $"{monthSubmitted}, {firstWithholding.TaxYear} Withholding Return Acknowledgement.", Convert.ToInt32(firstWithholding.TaxYear), submittedDate, $"{monthSubmitted}, {firstWithholding.TaxYear} Withholding Return."));
                         result.StatusId = 1;
                         result.Message = $"Transaction has been initiated successfully.";
                         return result;
@@ -151,12 +151,12 @@ internal sealed class SendReturnsAcknowledgedmentMailQueryHandler :
                     // This lookup does not filter by tax year. Any non-deleted return not yet
                     // worked on for the agent qualifies, and the year in the mail comes from the
                     // request.
-                    var existingReturn = await _employerFormAReturnsRepository.Get(x => x.IsDeleted == false && x.WorkedOn == false && x.TaxAgentUtin == request.TaxAgentUtin)
+                    var existingReturns = await _employerFormAReturnsRepository.Get(x => x.IsDeleted == false && x.WorkedOn == false && x.TaxAgentUtin == request.TaxAgentUtin)
                     .ToListAsync().ConfigureAwait(false); ;
-                    if (existingReturn.Any())
+                    if (existingReturns.Any())
                     {
-                        var returnsExist = existingReturn.FirstOrDefault();
-                        DateTime submittedDate = returnsExist.CreatedAt;
+                        var firstReturn = existingReturns.FirstOrDefault();
+                        DateTime submittedDate = firstReturn.CreatedAt;
                         BackgroundJob.Enqueue<ServiceScheduler>(x => x.SendReturnsAcknowledgedmentAsync(request.TaxAgentUtin, $"{request.TaxYear} Form A Return Acknowledgement.", request.TaxYear, submittedDate, $"{request.TaxYear} Form A Return."));
                         result.StatusId = 1;
                         result.Message = $"Transaction has been initiated successfully.";
