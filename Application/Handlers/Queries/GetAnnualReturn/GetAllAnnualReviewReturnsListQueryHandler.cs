@@ -52,7 +52,7 @@ internal sealed class GetAllAnnualReviewReturnsListQueryHandler(
                     b.VerifiedAmountPaid,
                     b.IsReviewLetterPrinted,
                     b.IsReviewed,
-                    IsLateFine = b.CreatedAt
+                    b.CreatedAt
                 });
 
             // This is an inner join, so an employer needs both an annual row and an unworked
@@ -80,7 +80,7 @@ internal sealed class GetAllAnnualReviewReturnsListQueryHandler(
                     x.b.IsReviewed,
                     x.b.VerifiedAmountPaid,
                     x.b.Id,
-                    x.b.IsLateFine
+                    x.b.CreatedAt
                 })
                 .Select(g => new {
                     g.Key.TaxAgentUtin,
@@ -101,7 +101,7 @@ internal sealed class GetAllAnnualReviewReturnsListQueryHandler(
                     TaxPayable = g.Sum(x => x.a.TaxPayable ?? 0),
                     TaxRemitted = g.Sum(x => x.a.TaxRemitted ?? 0),
                     TaxDeducted = g.Sum(x => x.a.TaxDeducted ?? 0),
-                    g.Key.IsLateFine
+                    g.Key.CreatedAt
                 });
 
             var result = await groupResult.AsNoTracking()
@@ -147,7 +147,7 @@ internal sealed class GetAllAnnualReviewReturnsListQueryHandler(
                     TaxDeducted = a.TaxDeducted.ToString("N", CultureInfo.InvariantCulture),
                     TotalLiability = totalLiability.ToString("N", CultureInfo.InvariantCulture),
                     VerifiedAmountPaid = verifiedAmountPaid.ToString("N", CultureInfo.InvariantCulture),
-                    IsLateFine = a.IsLateFine.Date > finalDate
+                    IsLateFine = a.CreatedAt.Date > finalDate
                 } ;
             });
 
