@@ -12,14 +12,14 @@ public static class AnnualReturnDeadline
         // An empty year means the previous calendar year. A non-numeric year throws here and
         // is reported as a database error.
         int usedTaxYear = !string.IsNullOrEmpty(taxYear) ? int.Parse(taxYear) : DateTime.Now.Year - 1;
-        int tyAfter = !string.IsNullOrEmpty(taxYear) ? usedTaxYear + 1 : DateTime.Now.Year;
+        int yearAfter = !string.IsNullOrEmpty(taxYear) ? usedTaxYear + 1 : DateTime.Now.Year;
         // Without an ordering, any one of several active records for the year may supply the
         // deadline.
-        var det = await unitOfWork.Set<LateSubmissionFine>().AsNoTracking()
+        var fine = await unitOfWork.Set<LateSubmissionFine>().AsNoTracking()
             .FirstOrDefaultAsync(x => x.Year == usedTaxYear && x.IsActive, cancellationToken);
 
         // With no active fine record, the deadline is 31 January of the year after the tax
         // year.
-        return (usedTaxYear, det?.FinalSubmissionDate ?? new DateTime(tyAfter, 1, 31));
+        return (usedTaxYear, fine?.FinalSubmissionDate ?? new DateTime(yearAfter, 1, 31));
     }
 }
