@@ -22,8 +22,7 @@ public class GetAnnualReturnsSummary : IEndpoint
                // The query carries no filter, so every summary is fetched and any paging or
                // filtering happens afterwards in memory.
                var query = new GetAllAnnualReturnsSummaryQuery();
-               var queryResult = await sender.Send(query, cancellationToken);
-               var result = queryResult;
+               var result = await sender.Send(query, cancellationToken);
                // Without load options the raw list is returned; with them, DevExtreme applies
                // skip, take, sort and filter to the fetched data.
                if (request.LoadOptions is not null)

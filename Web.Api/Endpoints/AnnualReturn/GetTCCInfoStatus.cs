@@ -21,8 +21,7 @@ public class GetTCCInfoStatus : IEndpoint
                 TaxPayerRefNo = taxPayerRefNo,
                 TaxYear = taxYear
             };
-            var queryResult = await sender.Send(query, cancellationToken);
-            var result = queryResult;
+            var result = await sender.Send(query, cancellationToken);
 
             // A success yields 200 with the handler's data; any error becomes a problem response.
             return result.MatchWithValue(

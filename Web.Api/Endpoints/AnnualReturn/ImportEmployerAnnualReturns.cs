@@ -43,8 +43,7 @@ public sealed class ImportEmployerAnnualReturns : IEndpoint
                 processingStage = selectedReturnParameters.ProcessingStage,
                 PayerUtin = selectedReturnParameters.PayerUtin,
             };
-            var queryResult = await sender.Send(query, cancellationToken);
-            var result = queryResult;
+            var result = await sender.Send(query, cancellationToken);
 
             return result.MatchWithValue(
                 data => Results.Ok(data),

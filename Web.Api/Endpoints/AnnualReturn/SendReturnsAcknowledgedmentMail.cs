@@ -19,8 +19,7 @@ public class SendReturnsAcknowledgedmentMail : IEndpoint
         // reference number, month, agent identifier, return type, then year.
         var query = new SendReturnsAcknowledgedmentMailQuery(request.WhtTransReferenceNumber,
             request.Month, request.TaxAgentUtin, request.TypeOfReturn, request.TaxYear);
-        var queryResult = await sender.Send(query, cancellationToken);
-        var result = queryResult;
+        var result = await sender.Send(query, cancellationToken);
 
         // Success returns whatever the handler produced; errors are turned into problem details.
         return result.MatchWithValue(

@@ -17,8 +17,7 @@ namespace Web.Api.Endpoints.Users
                 .MapPost("api/v{version:apiVersion}/create-admin", async (Request request, ISender sender, CancellationToken cancellationToken) =>
                 {
                     var command = new CreateAdminUserCommand(request.Email, request.FirstName, request.PhoneNumber, request.UserName, request.TypeId);
-                    var userTokenResult = await sender.Send(command, cancellationToken);
-                    var result = userTokenResult;
+                    var result = await sender.Send(command, cancellationToken);
                     return result.MatchWithValue(
                         id => Results.Ok(id),
                         _ => CustomResults.Problem(result));

@@ -14,8 +14,7 @@ internal sealed class GenerateClientSecretKey : IEndpoint
             .MapPost("api/v{version:apiVersion}/users/generate-client-secret-key", async (GetPasswordRequest request, ISender sender, CancellationToken cancellationToken) =>
             {
                 var command = new GetPasswordCommand(request.PayerUtin);
-                var userTokenResult = await sender.Send(command, cancellationToken);
-                var result = userTokenResult;
+                var result = await sender.Send(command, cancellationToken);
                 return result.MatchWithValue(
                     id => Results.Ok(id),
                     _ => CustomResults.Problem(result));

@@ -20,8 +20,7 @@ namespace Web.Api.Endpoints.Users
                {
                    var command = new ComputedTaxCommand(request.GrossIncome, request.OtherTaxableIncome, request.NoOfMonths, request.TaxFiscalPeriod, request.HealthInsurance,
                        request.HousingFund, request.LifeAssurance, request.Pension, request.Gratuity, request.PayerUtin);
-                   var userTokenResult = await sender.Send(command, cancellationToken);
-                   var result = userTokenResult;
+                   var result = await sender.Send(command, cancellationToken);
                    return result.MatchWithValue(
                        id => Results.Ok(id),
                        _ => CustomResults.Problem(result));
