@@ -33,7 +33,7 @@ public sealed class ImportMonthlyReturns : IEndpoint
                 var selectedFormTaxYears = JsonConvert.DeserializeObject<SelectedReturnParametersDto>(selectedFormTaxYear);
 
                 if (selectedFormTaxYears is null)
-                    return CustomResults.Problem((ErrorOr<Success>)SharedKernel.Errors.Common.Validation(string.Empty, "Invalid parameter, kindly try again later."));
+                    return CustomResults.Problem(SharedKernel.Errors.Common.Validation(string.Empty, "Invalid parameter, kindly try again later."));
 
                 var command = new ImportMonthlyReturnsCommand
                 {
