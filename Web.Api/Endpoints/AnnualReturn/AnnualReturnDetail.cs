@@ -15,13 +15,13 @@ public sealed class AnnualReturnDetail : IEndpoint
 
             // The query is selected by both tax year and employer returns id; the request carries
             // nothing else.
-            var commandResult = new GetAnnualReturnDetailQuery()
+            var query = new GetAnnualReturnDetailQuery()
             {
                 TaxYear = request.TaxYear,
                 EmployerReturnsId = request.EmployerReturnsId
             };
 
-            var result = await sender.Send(commandResult, cancellationToken);
+            var result = await sender.Send(query, cancellationToken);
 
             // The success value is the detail response, not an id; errors become a problem
             // response.

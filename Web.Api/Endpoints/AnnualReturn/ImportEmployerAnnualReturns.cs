@@ -34,7 +34,7 @@ public sealed class ImportEmployerAnnualReturns : IEndpoint
             }
 
 
-            var query = new ImportEmployerAnnualReturnCommand
+            var command = new ImportEmployerAnnualReturnCommand
             {
                 File = file,
                 AttachedFiles = attachedFiles,
@@ -43,7 +43,7 @@ public sealed class ImportEmployerAnnualReturns : IEndpoint
                 processingStage = selectedReturnParameters.ProcessingStage,
                 PayerUtin = selectedReturnParameters.PayerUtin,
             };
-            var result = await sender.Send(query, cancellationToken);
+            var result = await sender.Send(command, cancellationToken);
 
             return result.MatchWithValue(
                 data => Results.Ok(data),

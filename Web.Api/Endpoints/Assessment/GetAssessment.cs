@@ -15,14 +15,14 @@ public class GetAssessment : IEndpoint
 
                 // Only agent, year and the PAYE flag reach the query; paging, sorting and
                 // filtering happen afterwards in memory.
-                var commandResult = new GetAllAssessmentQuery()
+                var query = new GetAllAssessmentQuery()
                 {
                     TaxAgentUtin = request.TaxAgentUtin,
                     TaxYear = request.TaxYear,
                     IsFilterPayeOnly = request.IsFilterPayeOnly,
                 };
 
-                var result = await sender.Send(commandResult, cancellationToken);
+                var result = await sender.Send(query, cancellationToken);
 
                 // DataSourceLoader applies the request's load options to the full returned set, so
                 // the handler always returns every matching assessment.

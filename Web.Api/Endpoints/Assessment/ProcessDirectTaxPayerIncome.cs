@@ -14,9 +14,9 @@ public class ProcessDirectTaxPayerIncome : IEndpoint
         {
             // The request model goes into the command whole; checking its fields is left to the
             // command's handler.
-            var commandResult = new ProcessDirectTaxPayerIncomeCommand(request);
+            var command = new ProcessDirectTaxPayerIncomeCommand(request);
 
-            var result = await sender.Send(commandResult, cancellationToken);
+            var result = await sender.Send(command, cancellationToken);
 
             // Success returns the handler's value unchanged; errors become a problem response
             // built from the whole result.

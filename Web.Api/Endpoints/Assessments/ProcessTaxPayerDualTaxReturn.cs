@@ -14,11 +14,11 @@ public class ProcessTaxPayerDualTaxReturn : IEndpoint
                   ISender sender,
                   CancellationToken cancellationToken) =>
                 {
-                    var commandResult = new ProcessTaxpayerDualTaxReturnCommand(request);
+                    var command = new ProcessTaxpayerDualTaxReturnCommand(request);
 
                     // Only sends the command; validation and invoice generation happen in its
                     // handler, and failures arrive as errors, not exceptions.
-                    var result = await sender.Send(commandResult, cancellationToken);
+                    var result = await sender.Send(command, cancellationToken);
                     // A success returns the handler's value as is; any error becomes a problem
                     // response built from the whole result.
                     return result.MatchWithValue(

@@ -23,9 +23,9 @@ public class GetDownloadAnnualReturnById : IEndpoint
                 {
                     // The query is named for the tax service even though the endpoint class says
                     // ById; only request.Id is passed on.
-                    var command = new GetDownloadAnnualReturnsSubmittedTaxSmartQuery(request.Id);
+                    var query = new GetDownloadAnnualReturnsSubmittedTaxSmartQuery(request.Id);
 
-                    var result = await sender.Send(command, cancellationToken);
+                    var result = await sender.Send(query, cancellationToken);
 
                     // The content comes back as a byte array and is wrapped in a MemoryStream, so
                     // the whole file is held in memory. Error descriptions are joined with commas,

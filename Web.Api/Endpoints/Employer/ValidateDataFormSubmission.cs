@@ -23,9 +23,9 @@ public sealed class ValidateDataFormSubmission : IEndpoint
         app
             .MapGet("api/v{version:apiVersion}/check-data-form", async (string taxYear, ISender sender, CancellationToken cancellationToken) =>
             {
-                var command = new   ValidateDataFormSubmissionQuery(taxYear);
+                var query = new   ValidateDataFormSubmissionQuery(taxYear);
 
-                var result = await sender.Send(command, cancellationToken);
+                var result = await sender.Send(query, cancellationToken);
 
                 return result.MatchWithValue(
                        message => Results.Ok(message),

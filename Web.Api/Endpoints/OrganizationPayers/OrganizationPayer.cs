@@ -38,11 +38,11 @@ namespace Web.Api.Endpoints.OrganizationPayers
             {
                 // Only AdhocRegID is copied into the command; other request fields never reach the
                 // handler.
-                var results = new ApproveTaxAgentCommand
+                var command = new ApproveTaxAgentCommand
                 {
                     AdhocRegID = request.AdhocRegID
                 };
-                var result = await sender.Send(results, cancellationToken);
+                var result = await sender.Send(command, cancellationToken);
                 return result.MatchWithValue(
                 data =>
                     Results.Ok(data),

@@ -15,8 +15,8 @@ internal sealed class GetPassword : IEndpoint
         app.MapPost("api/v{version:apiVersion}/users/get-password", async (
                     GetPasswordRequest request, ISender sender, CancellationToken cancellationToken) =>
                 {
-                    var query = new GetPasswordCommand(request.PayerUtin);
-                    var result = await sender.Send(query, cancellationToken);
+                    var command = new GetPasswordCommand(request.PayerUtin);
+                    var result = await sender.Send(command, cancellationToken);
 
                     return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
                 })

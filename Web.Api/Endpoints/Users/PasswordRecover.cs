@@ -22,10 +22,10 @@ public sealed class PasswordRecover : IEndpoint
             CancellationToken cancellationToken) =>
         {
 
-            var input = new PasswordRecoveryCommand(
+            var command = new PasswordRecoveryCommand(
                                request.Email);
 
-            var result = await sender.Send(input, cancellationToken);
+            var result = await sender.Send(command, cancellationToken);
 
             return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
         })

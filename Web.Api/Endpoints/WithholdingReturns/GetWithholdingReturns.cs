@@ -20,8 +20,8 @@ namespace Web.Api.Endpoints.WithholdingReturns
                     return result.MatchWithValue(
                        data =>
                        {
-                           var customers = DataSourceLoader.Load(data, request.LoadOptions);
-                           return Results.Ok(customers);
+                           var response = DataSourceLoader.Load(data, request.LoadOptions);
+                           return Results.Ok(response);
                        },
                        _ => ExceptionHandlers.CustomResults.Problem(result)
                    );
