@@ -34,20 +34,20 @@ public sealed class ImportFormAReturns : IEndpoint
             
             // An absent header gives an empty string; invalid JSON makes DeserializeObject throw
             // rather than return null.
-            var feedBack = request.Headers["selectedReturnParameters"].ToString();
-            var feedBackDeserialized = JsonConvert.DeserializeObject<SelectedReturnParametersDto>(feedBack);
+            var returnParametersAsString = request.Headers["selectedReturnParameters"].ToString();
+            var selectedReturnParameters = JsonConvert.DeserializeObject<SelectedReturnParametersDto>(returnParametersAsString);
 
             // A null result, such as a JSON "null" header, is reported as a validation problem
             // before any command is sent.
-            if (feedBackDeserialized is null)
+            if (selectedReturnParameters is null)
             {
                 return CustomResults.Problem(Errors.Common.Validation(string.Empty, $"Invalid parameter, kindly try again later."));
             }
 
             var command = new ImportFormAReturnCommand() { File = file, AttachedFiles = attachedFiles,
-                TaxYear = feedBackDeserialized.TaxYear,
-                ProcessingStage = feedBackDeserialized.ProcessingStage,
-                PayerUTin = feedBackDeserialized.PayerUtin
+                TaxYear = selectedReturnParameters.TaxYear,
+                ProcessingStage = selectedReturnParameters.ProcessingStage,
+                PayerUTin = selectedReturnParameters.PayerUtin
             };
             var result = await sender.Send(command, cancellationToken);
 

@@ -27,22 +27,22 @@ public sealed class ImportMonthlyReturns : IEndpoint
             .MapPost("api/v{version:apiVersion}/import-monthly-return", async (HttpRequest request, ISender sender, CancellationToken cancellationToken) =>
             {
                 var file = request.Form.Files.FirstOrDefault();
-                var attachedFile = request.Form.Files;
+                var attachedFiles = request.Form.Files;
 
-                var selectedFormTaxYear = request.Headers["selectedReturnParameters"].ToString();
-                var selectedFormTaxYears = JsonConvert.DeserializeObject<SelectedReturnParametersDto>(selectedFormTaxYear);
+                var returnParametersAsString = request.Headers["selectedReturnParameters"].ToString();
+                var selectedReturnParameters = JsonConvert.DeserializeObject<SelectedReturnParametersDto>(returnParametersAsString);
 
-                if (selectedFormTaxYears is null)
+                if (selectedReturnParameters is null)
                     return CustomResults.Problem(SharedKernel.Errors.Common.Validation(string.Empty, "Invalid parameter, kindly try again later."));
 
                 var command = new ImportMonthlyReturnsCommand
                 {
                     File = file,
-                    AttachedFiles = attachedFile,
-                    TaxYear =  selectedFormTaxYears.TaxYear,
-                    processingStage = selectedFormTaxYears.ProcessingStage,
-                    PayerUtin = selectedFormTaxYears.PayerUtin,
-                    MonthId = selectedFormTaxYears.MonthId
+                    AttachedFiles = attachedFiles,
+                    TaxYear =  selectedReturnParameters.TaxYear,
+                    processingStage = selectedReturnParameters.ProcessingStage,
+                    PayerUtin = selectedReturnParameters.PayerUtin,
+                    MonthId = selectedReturnParameters.MonthId
                 };
 
                 var result = await sender.Send(command, cancellationToken);
