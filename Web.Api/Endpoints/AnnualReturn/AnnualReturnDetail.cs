@@ -26,7 +26,7 @@ public sealed class AnnualReturnDetail : IEndpoint
             // The success value is the detail response, not an id; errors become a problem
             // response.
             return result.MatchWithValue(
-           id => Results.Ok(id),
+           data => Results.Ok(data),
            _ => CustomResults.Problem(result));
 
         })

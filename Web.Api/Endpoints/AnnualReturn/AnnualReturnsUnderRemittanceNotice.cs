@@ -26,7 +26,7 @@ public sealed class AnnualReturnsUnderRemittanceNotice : IEndpoint
 
                 var result = await sender.Send(query, cancellationToken);
 
-                return result.MatchWithValue(id => Results.Ok(id),
+                return result.MatchWithValue(data => Results.Ok(data),
                     _ => Application.Abstractions.ExceptionHandlers.CustomResults.Problem(result));
             })
             .RequireAuthorization(policy => policy.RequireRole("Admin"))

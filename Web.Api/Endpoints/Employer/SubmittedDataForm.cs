@@ -27,7 +27,7 @@ public sealed class SubmittedDataForm : IEndpoint
                var result = await sender.Send(command, cancellationToken);
 
                return result.MatchWithValue(
-                      id => Results.Ok(id),
+                      data => Results.Ok(data),
                       _ => result.Problem());
            }).Produces(200)
            .ProducesProblem(400)

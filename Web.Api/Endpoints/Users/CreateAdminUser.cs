@@ -19,7 +19,7 @@ namespace Web.Api.Endpoints.Users
                     var command = new CreateAdminUserCommand(request.Email, request.FirstName, request.PhoneNumber, request.UserName, request.TypeId);
                     var result = await sender.Send(command, cancellationToken);
                     return result.MatchWithValue(
-                        id => Results.Ok(id),
+                        data => Results.Ok(data),
                         _ => CustomResults.Problem(result));
                 })
                 .RequireAuthorization()

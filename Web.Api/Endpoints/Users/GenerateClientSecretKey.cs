@@ -16,7 +16,7 @@ internal sealed class GenerateClientSecretKey : IEndpoint
                 var command = new GetPasswordCommand(request.PayerUtin);
                 var result = await sender.Send(command, cancellationToken);
                 return result.MatchWithValue(
-                    id => Results.Ok(id),
+                    data => Results.Ok(data),
                     _ => CustomResults.Problem(result));
             })
             .WithTags("Users")

@@ -17,7 +17,7 @@ internal sealed class GetById : IEndpoint
                     var query = new GetUserByIdQuery(userId);
                     var result = await sender.Send(query, cancellationToken);
 
-                    return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
+                    return result.MatchWithValue(data => Results.Ok(data), _ => CustomResults.Problem(result));
                 })
             .WithName("GetUserById")
             .WithTags("Users")

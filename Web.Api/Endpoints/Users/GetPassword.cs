@@ -18,7 +18,7 @@ internal sealed class GetPassword : IEndpoint
                     var command = new GetPasswordCommand(request.PayerUtin);
                     var result = await sender.Send(command, cancellationToken);
 
-                    return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
+                    return result.MatchWithValue(data => Results.Ok(data), _ => CustomResults.Problem(result));
                 })
             .WithName("GetPassword")
             .WithTags("Users")

@@ -25,7 +25,7 @@ public class GetPermissions : IEndpoint
                     UserId = userId
                 }, cancellationToken);
 
-            return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
+            return result.MatchWithValue(data => Results.Ok(data), _ => CustomResults.Problem(result));
         })
         .WithName("GetUserPermissions")
         .RequireAuthorization()

@@ -27,7 +27,7 @@ public sealed class PasswordRecover : IEndpoint
 
             var result = await sender.Send(command, cancellationToken);
 
-            return result.MatchWithValue(id => Results.Ok(id), _ => CustomResults.Problem(result));
+            return result.MatchWithValue(data => Results.Ok(data), _ => CustomResults.Problem(result));
         })
         .WithName("PasswordRecover")
         .WithTags("Users")

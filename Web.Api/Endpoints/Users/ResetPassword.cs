@@ -24,7 +24,7 @@ public sealed class ResetPassword : IEndpoint
                     var result = await sender.Send(command, cancellationToken);
 
                     return result.MatchWithValue(
-                        id => Results.Ok(id),
+                        data => Results.Ok(data),
                         _ => result.Problem());
                 })
              .WithName("ResetPassword")

@@ -22,7 +22,7 @@ namespace Web.Api.Endpoints.Users
                        request.HousingFund, request.LifeAssurance, request.Pension, request.Gratuity, request.PayerUtin);
                    var result = await sender.Send(command, cancellationToken);
                    return result.MatchWithValue(
-                       id => Results.Ok(id),
+                       data => Results.Ok(data),
                        _ => CustomResults.Problem(result));
                })
                .RequireAuthorization()
