@@ -17,17 +17,17 @@ internal sealed class GetAllSelfServiceUsers : IEndpoint
     public void MapEndpoint(IEndpointRouteBuilder app)
     {
         app.MapPost("api/v{version:apiVersion}/users/get-all-self-service-users",
-                async ([FromBody] UserLoadoptionDto loadOptions, ISender sender, CancellationToken cancellationToken) =>
+                async ([FromBody] UserLoadoptionDto request, ISender sender, CancellationToken cancellationToken) =>
                 {
                     var query = new GetAllSelfServiceUserQuery();
                     
                     var result = await sender.Send(query, cancellationToken);
 
-                    if (loadOptions.LoadOptions is not null)
+                    if (request.LoadOptions is not null)
                     {
                         return result.MatchWithValue(data =>
                             {
-                                LoadResult response = DataSourceLoader.Load(data, loadOptions.LoadOptions);
+                                LoadResult response = DataSourceLoader.Load(data, request.LoadOptions);
                                 return Results.Ok(response);
                             },
                             _ => CustomResults.Problem(result));

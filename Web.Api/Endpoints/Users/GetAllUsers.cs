@@ -16,19 +16,19 @@ internal sealed class GetAllUsers : IEndpoint
     public void MapEndpoint(IEndpointRouteBuilder app)
     {
         app.MapPost("api/v{version:apiVersion}/users/get-all-users", async (
-                    [FromBody] UserLoadoptionDto loadOptions, ISender sender, CancellationToken cancellationToken) =>
+                    [FromBody] UserLoadoptionDto request, ISender sender, CancellationToken cancellationToken) =>
                 {
                     var query = new GetAllUserQuery
                     {
-                        PageNumber = loadOptions.LoadOptions?.Take > 0 ? loadOptions.LoadOptions.Skip / loadOptions.LoadOptions.Take + 1 : 1,
-                        PageSize = loadOptions.LoadOptions?.Take ?? 0
+                        PageNumber = request.LoadOptions?.Take > 0 ? request.LoadOptions.Skip / request.LoadOptions.Take + 1 : 1,
+                        PageSize = request.LoadOptions?.Take ?? 0
                     };
 
                     var result = await sender.Send(query, cancellationToken);
 
                     return result.MatchWithValue(data =>
                         {
-                            var response = DataSourceLoader.Load(data.Data, loadOptions.LoadOptions);
+                            var response = DataSourceLoader.Load(data.Data, request.LoadOptions);
 
                             return Results.Ok(response);
                         },
