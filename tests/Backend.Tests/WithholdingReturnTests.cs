@@ -127,7 +127,7 @@ public sealed class WithholdingReturnTests(ApiFactory factory)
         return (await factory.SignedInClientAsync(user.Email, "Agent@12345"), Guid.Parse(user.Id), utin);
     }
 
-    // The template from F1 with the given lines below its heading row.
+    // The downloaded template with the given lines below its heading row.
     private static async Task<byte[]> SheetAsync(HttpClient client, string[][] lines, string thirdHeading = null)
     {
         var template = await client.GetAsync("api/v1/withholding-returns-templates");
