@@ -5,6 +5,7 @@ using Application.Abstractions.Data;
 using Domain.Application.Entities;
 using Domain.Application.Entities.LateSubmissionFines;
 using Domain.Application.Entities.Users;
+using Domain.Enums;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -43,7 +44,7 @@ public sealed class AnnualReturnTests(ApiFactory factory)
         Assert.True(File.Exists(header.ReturnFilePath));
         var taxes = await Db(db => db.Set<EmployerAnnualReturns>().Where(x => x.EmployerReturnsId == id).OrderBy(x => x.StaffId).Select(x => x.TaxPayable).ToListAsync());
         Assert.Equal(new decimal?[] { 299600m, 31800m }, taxes);
-        Assert.Equal(1, await Db(db => db.Set<EmployerSupportDoc>().CountAsync(x => x.EmployerReturnsId == id && x.ReturnType == 1 && x.TaxYear == 2031)));
+        Assert.Equal(1, await Db(db => db.Set<EmployerSupportDoc>().CountAsync(x => x.EmployerReturnsId == id && x.ReturnType == (int)ReturnTypes.Annual && x.TaxYear == 2031)));
 
         Assert.Equal(HttpStatusCode.Conflict, (await UploadAsync(client, Sheet(Headings, Lines), 2031, 2)).StatusCode);
     }
@@ -124,7 +125,7 @@ public sealed class AnnualReturnTests(ApiFactory factory)
                 db.Set<LateSubmissionFine>().Add(new LateSubmissionFine { Year = year, FinalSubmissionDate = DateTime.Parse(fineDate), IsActive = true });
             }
 
-            db.Set<EmployerReturns>().Add(new EmployerReturns { TaxAgentUtin = utin, TaxYear = year, ReturnType = 1, IsDeleted = false, CreatedAt = filedAt is null ? DateTime.UtcNow : DateTime.Parse(filedAt) });
+            db.Set<EmployerReturns>().Add(new EmployerReturns { TaxAgentUtin = utin, TaxYear = year, ReturnType = (int)ReturnTypes.Annual, IsDeleted = false, CreatedAt = filedAt is null ? DateTime.UtcNow : DateTime.Parse(filedAt) });
             return db.SaveChangesAsync();
         });
 
@@ -143,7 +144,7 @@ public sealed class AnnualReturnTests(ApiFactory factory)
         var (client, utin) = await AgentAsync();
         await Db(db =>
         {
-            db.Set<EmployerAnnualReturns>().Add(new EmployerAnnualReturns { TaxAgentUtin = utin, TaxYear = 2035, ReturnType = 1, UploadMode = "Upload" });
+            db.Set<EmployerAnnualReturns>().Add(new EmployerAnnualReturns { TaxAgentUtin = utin, TaxYear = 2035, ReturnType = (int)ReturnTypes.Annual, UploadMode = "Upload" });
             db.Set<EmployerMonthlyReturnSummary>().Add(new EmployerMonthlyReturnSummary { TaxAgentUtin = utin, TaxYear = 2035, MonthId = 3, CreatedOn = DateTime.UtcNow });
             db.Set<WithholdingReturn>().Add(new WithholdingReturn { TaxAgentUtin = utin, TaxYear = "2035", MonthId = 3, WhtTransReferenceNumber = utin, IsDeleted = false });
             db.Set<EmployerFormAReturns>().Add(new EmployerFormAReturns { TaxAgentUtin = utin, Year = "2035", WorkedOn = false });

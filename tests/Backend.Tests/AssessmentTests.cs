@@ -7,6 +7,7 @@ using Application.Models.DashboardDtos;
 using Domain.Application.Entities;
 using Domain.Application.Entities.DirectAssessments;
 using Domain.Application.Entities.Users;
+using Domain.Enums;
 using Infrastructure.Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -84,7 +85,7 @@ public sealed class AssessmentTests(ApiFactory factory)
     public async Task Assessment_views_read_the_stored_assessments_and_returns()
     {
         var client = await factory.SignedInClientAsync();
-        await AddAsync(new EmployerAnnualReturns { TaxAgentUtin = "H9-AG", TaxPayerUtin = "H9-S1", TaxYear = 2031, UploadMode = "Upload", ReturnType = 1, TotalIncome = 4_000_000m },
+        await AddAsync(new EmployerAnnualReturns { TaxAgentUtin = "H9-AG", TaxPayerUtin = "H9-S1", TaxYear = 2031, UploadMode = "Upload", ReturnType = (int)ReturnTypes.Annual, TotalIncome = 4_000_000m },
             new User { UserName = "h9-objector", TaxPayerReferenceNo = "H9-REF", PayerUtin = "H9-S2" });
         var staff = await FileAsync(client, Dual, "H9-S1", "2031", 4_000_000m, 600_000m, 300_000m);
         var first = await FileAsync(client, Direct, "H9-S2", "2031", 2_000_000m);
@@ -126,7 +127,7 @@ public sealed class AssessmentTests(ApiFactory factory)
         var uploaded = DateTime.UtcNow;
         await AddAsync(new User { UserName = "h9-agent", TaxAgentReferenceNo = "H9-AREF", PayerUtin = "H9-DA" },
             new EmployerReturns { TaxAgentUtin = "H9-DA", TaxYear = 2034 },
-            new EmployerAnnualReturns { TaxAgentUtin = "H9-DA", TaxYear = 2034, UploadMode = "Upload", ReturnType = 1, TaxRemitted = 300m },
+            new EmployerAnnualReturns { TaxAgentUtin = "H9-DA", TaxYear = 2034, UploadMode = "Upload", ReturnType = (int)ReturnTypes.Annual, TaxRemitted = 300m },
             new EmployerFormAReturns { TaxAgentUtin = "H9-DA", Year = "2034", CreatedAt = uploaded, TaxPayable = 10m },
             new EmployerFormAReturns { TaxAgentUtin = "H9-DA", Year = "2034", CreatedAt = uploaded, TaxPayable = 20m },
             new EmployerMonthlyReturns { TaxAgentUtin = "H9-DA", TaxYear = 2035, TotalTaxDeducted = 5m },

@@ -6,6 +6,7 @@ using Application.Abstractions.Data;
 using Application.Helper;
 using Domain.Application.Entities;
 using Domain.Application.Entities.Users;
+using Domain.Enums;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -34,7 +35,7 @@ public sealed class FormAReturnTests(ApiFactory factory)
         Assert.Equal(2, (int)filed["data"]["count"]);
         using var scope = factory.Services.CreateScope();
         var docs = scope.ServiceProvider.GetRequiredService<IUnitOfWork>().Set<EmployerSupportDoc>();
-        Assert.Equal("payslips.txt", (await docs.SingleAsync(x => x.TaxAgentUtin == utin && x.ReturnType == 3 && x.TaxYear == Year)).FileName);
+        Assert.Equal("payslips.txt", (await docs.SingleAsync(x => x.TaxAgentUtin == utin && x.ReturnType == (int)ReturnTypes.FormAReturns && x.TaxYear == Year)).FileName);
     }
 
     [Theory]

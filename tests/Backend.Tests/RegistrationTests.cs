@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Application.Abstractions.Authentication;
+using Application.Helper;
 using Domain.Application.Entities.Users;
 using Domain.External.Entities;
 using Infrastructure.Database;
@@ -89,7 +90,7 @@ public sealed class RegistrationTests(ApiFactory factory)
         Assert.Equal(HttpStatusCode.OK, disapprove.StatusCode);
         var reference = (await JsonAsync(approve)).GetProperty("data").GetString();
         Assert.Equal(reference, (await DbAsync(db => db.Users.SingleAsync(u => u.Id == approved.Id))).TaxAgentReferenceNo);
-        Assert.Equal(2, (await DbAsync(db => db.Set<Taxpayer>().SingleAsync(t => t.TaxPayerReferenceNumber == reference))).TaxPayerTypeId);
+        Assert.Equal(TaxpayerRegistry.TaxAgentType, (await DbAsync(db => db.Set<Taxpayer>().SingleAsync(t => t.TaxPayerReferenceNumber == reference))).TaxPayerTypeId);
         Assert.Equal("No CAC certificate", (await DbAsync(db => db.Users.SingleAsync(u => u.Id == refused.Id))).DisapprovalReason);
         Assert.Contains("No CAC certificate", Mail(refused.Email));
     }

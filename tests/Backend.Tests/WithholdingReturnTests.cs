@@ -5,6 +5,7 @@ using Application.Abstractions.Authentication;
 using Application.Abstractions.Data;
 using Domain.Application.Entities;
 using Domain.Application.Entities.Users;
+using Domain.Enums;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -37,7 +38,7 @@ public sealed class WithholdingReturnTests(ApiFactory factory)
         using (var scope = factory.Services.CreateScope())
         {
             var docs = scope.ServiceProvider.GetRequiredService<IUnitOfWork>().Set<EmployerSupportDoc>();
-            Assert.Equal("receipts.txt", (await docs.SingleAsync(x => x.TaxAgentUtin == utin && x.ReturnType == 4 && x.TaxYear == 2024)).FileName);
+            Assert.Equal("receipts.txt", (await docs.SingleAsync(x => x.TaxAgentUtin == utin && x.ReturnType == (int)ReturnTypes.Withholding && x.TaxYear == 2024)).FileName);
         }
         var unknown = await client.PostAsJsonAsync("api/v1/get-withholding-return-detail", new { WhtTransReferenceNumber = "WHT-unknown" });
         Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
