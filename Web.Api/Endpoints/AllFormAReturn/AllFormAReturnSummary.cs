@@ -39,9 +39,9 @@ public sealed class AllFormAReturnSummary : IEndpoint
             .RequireAuthorization()
             .WithName("FormAReturn")
             .WithTags("Returns")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build()).MapToApiVersion(1);
     }
 }

@@ -50,10 +50,10 @@ public sealed class DownloadFormAReturnsTemplate : IEndpoint
         })
        .WithName("DownloadFormAReturnsTemplate")
        .WithTags("Returns")
-       .Produces(200)
-       .ProducesProblem(400)
-       .ProducesProblem(404)
-       .ProducesProblem(500)
+       .Produces(StatusCodes.Status200OK)
+       .ProducesProblem(StatusCodes.Status400BadRequest)
+       .ProducesProblem(StatusCodes.Status404NotFound)
+       .ProducesProblem(StatusCodes.Status500InternalServerError)
        .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
        .MapToApiVersion(1);
     }

@@ -56,9 +56,9 @@ public sealed class ImportFormAReturns : IEndpoint
             .WithName("ImportFormAReturn")
             .WithTags("Returns")
             .RequireAuthorization()
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);
         }

@@ -33,8 +33,8 @@ public sealed class AnnualReturnsUnderRemittanceNotice : IEndpoint
             .WithName(nameof(AnnualReturnsUnderRemittanceNotice))
             .WithTags("Admin")
             .Produces<byte[]>()
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);
     }

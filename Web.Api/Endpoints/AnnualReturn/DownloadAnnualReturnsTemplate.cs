@@ -23,11 +23,11 @@ public sealed class DownloadAnnualReturnsTemplate : IEndpoint
                     {
                         var templateFileName = options.Value.AnnualReturnsTemplateName;
                         if (string.IsNullOrEmpty(templateFileName))
-                            return Results.Problem("Template filename not configured.", statusCode: 400);
+                            return Results.Problem("Template filename not configured.", statusCode: StatusCodes.Status400BadRequest);
 
                         var path = Path.Combine(env.ContentRootPath, "TemplateFolders", templateFileName);
                         if (!File.Exists(path))
-                            return Results.Problem("Template file not found.", statusCode: 404);
+                            return Results.Problem("Template file not found.", statusCode: StatusCodes.Status404NotFound);
 
                         var memory = new MemoryStream();
                         await using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read))
@@ -40,15 +40,15 @@ public sealed class DownloadAnnualReturnsTemplate : IEndpoint
                     }
                     catch (Exception ex)
                     {
-                        return Results.Problem("Unexpected error: " + ex.Message, statusCode: 500);
+                        return Results.Problem("Unexpected error: " + ex.Message, statusCode: StatusCodes.Status500InternalServerError);
                     }
                 })
             .WithName("DownloadAnnualReturnsTemplate")
             .WithTags("Returns")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(404)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status404NotFound)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);
     }

@@ -35,8 +35,8 @@ public class GetAllAnnualReviewReturns : IEndpoint
             .WithName(nameof(GetAllAnnualReviewReturns))
             .WithTags("AdminReturns")
             .Produces<Application.Helper.Response<IQueryable<Application.Models.AnnualReturnsSubmittedReview>>>()
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);
     }

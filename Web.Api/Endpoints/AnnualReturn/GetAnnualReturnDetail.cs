@@ -25,8 +25,8 @@ public class GetAnnualReturnDetail : IEndpoint
             .WithName(nameof(GetAnnualReturnDetail))
             .WithTags("AdminReturns")
             .Produces<Application.Models.EmployerReturn.EmployerReturnsAnnualDetailsResponseDto>()
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);
     }

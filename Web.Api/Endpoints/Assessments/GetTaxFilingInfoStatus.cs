@@ -33,9 +33,9 @@ namespace Web.Api.Endpoints.Assessments
             })
             .WithName("TaxFilingInfoStatus")
             .RequireAuthorization()
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithTags("Assessment")
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);

@@ -32,8 +32,8 @@ public class GetCompleteDashboardStats : IEndpoint
         .WithName("GetCompleteDashboardStats")
         .RequireAuthorization()
         .Produces<MessageClass>(200)
-        .ProducesProblem(400)
-        .ProducesProblem(500)
+        .ProducesProblem(StatusCodes.Status400BadRequest)
+        .ProducesProblem(StatusCodes.Status500InternalServerError)
         .WithTags("Dashboard")
         .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
         .MapToApiVersion(1);

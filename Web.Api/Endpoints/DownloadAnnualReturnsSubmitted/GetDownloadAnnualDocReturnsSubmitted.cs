@@ -13,7 +13,7 @@ public class GetDownloadAnnualDocReturnsSubmitted: IEndpoint
 
              return result.Match(
                  success => Results.Stream(success.ContentStream!, success.ContentType, success.FileName, enableRangeProcessing: true),
-                 error => Results.Problem("", null, 400));
+                 error => Results.Problem("", null, StatusCodes.Status400BadRequest));
 
          })
          .RequireAuthorization()

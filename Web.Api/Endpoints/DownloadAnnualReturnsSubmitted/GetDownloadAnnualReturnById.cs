@@ -38,9 +38,9 @@ public class GetDownloadAnnualReturnById : IEndpoint
                 }).RequireAuthorization()
             .WithName("DownloadAnnualReturnSubmittedForTax")
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
-            .ProducesProblem(400)
-            .ProducesProblem(500)
-            .Produces(200)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
+            .Produces(StatusCodes.Status200OK)
             .WithTags(nameof(AdminReturns))
             .MapToApiVersion(1);
     }

@@ -31,9 +31,9 @@ public class GetDownloadEmployerMonthlyReturnsSubmitted : IEndpoint
             .RequireAuthorization()
             .WithName("GetDownloadEmployerMonthlyReturnsSubmitted")
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
-            .ProducesProblem(400)
-            .ProducesProblem(500)
-            .Produces(200)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
+            .Produces(StatusCodes.Status200OK)
             .WithTags(nameof(Returns))
             .MapToApiVersion(1);
     }

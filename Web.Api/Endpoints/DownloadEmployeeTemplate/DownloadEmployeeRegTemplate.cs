@@ -16,13 +16,13 @@ public sealed class DownloadEmployeeRegTemplate : IEndpoint
                     string? fileName = options.Value.EmployeeRegistrationTemplateName;
                     if (string.IsNullOrEmpty(fileName))
                     {
-                        return Results.Problem("Template filename not configured.", statusCode: 400);
+                        return Results.Problem("Template filename not configured.", statusCode: StatusCodes.Status400BadRequest);
                     }
 
                     string filePath = Path.Combine(env.ContentRootPath, "TemplateFolders", fileName);
                     if (!File.Exists(filePath))
                     {
-                        return Results.Problem("Template file not found.", statusCode: 404);
+                        return Results.Problem("Template file not found.", statusCode: StatusCodes.Status404NotFound);
                     }
 
                     MemoryStream memory = new();
@@ -37,7 +37,7 @@ public sealed class DownloadEmployeeRegTemplate : IEndpoint
                 }
                 catch (Exception ex)
                 {
-                    return Results.Problem("Unexpected error: " + ex.Message, statusCode: 500);
+                    return Results.Problem("Unexpected error: " + ex.Message, statusCode: StatusCodes.Status500InternalServerError);
                 }
             })
 

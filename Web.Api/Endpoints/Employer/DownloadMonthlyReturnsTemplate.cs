@@ -58,10 +58,10 @@ public sealed class DownloadMonthlyReturnsTemplate : IEndpoint
         })
             .WithTags("Returns")
             .WithName("DownloadMonthlyReturnsTemplate")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(404)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status404NotFound)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);
 

@@ -16,7 +16,7 @@ public sealed class ExportEmployerDataForm : IEndpoint
             {
                 if (response.Data == null || response.Data.FileBytes == null || response.Data.FileBytes.Length == 0)
                 {
-                    return Results.Problem("No exported file found.", null, 404);
+                    return Results.Problem("No exported file found.", null, StatusCodes.Status404NotFound);
                 }
 
                 return Results.File(response.Data.FileBytes,

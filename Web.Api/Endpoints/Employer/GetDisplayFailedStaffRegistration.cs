@@ -38,9 +38,9 @@ public class GetDisplayFailedStaffRegistration : IEndpoint
             .RequireAuthorization()
             .WithTags("Employer")
             .WithName("GetFailedStaffRegistration")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1);
     }

@@ -50,9 +50,9 @@ public sealed class ImportMonthlyReturns : IEndpoint
                 return result.MatchWithValue(
                        data => Results.Ok(data),
                        _ => result.Problem());
-            }).Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            }).Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
              .WithName("ImportMonthlyReturn")
             .WithTags(nameof(Returns))
                 .RequireAuthorization()

@@ -29,9 +29,9 @@ public sealed class SubmittedDataForm : IEndpoint
                return result.MatchWithValue(
                       data => Results.Ok(data),
                       _ => result.Problem());
-           }).Produces(200)
-           .ProducesProblem(400)
-           .ProducesProblem(500)
+           }).Produces(StatusCodes.Status200OK)
+           .ProducesProblem(StatusCodes.Status400BadRequest)
+           .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithName("SubmitEmployerAnnual")
            .WithTags(nameof(Returns))
                .RequireAuthorization()

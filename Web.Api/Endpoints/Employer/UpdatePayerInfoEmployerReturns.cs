@@ -50,9 +50,9 @@ public class UpdatePayerInfoEmployerReturns : IEndpoint
                 return result.MatchWithValue(
                        data => Results.Ok(data),
                        _ => result.Problem());
-            }).Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            }).Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithName("UpdatePayerInfoEmployerReturn")
             .WithTags("Admin")
             .RequireAuthorization()

@@ -30,9 +30,9 @@ public sealed class ValidateDataFormSubmission : IEndpoint
                 return result.MatchWithValue(
                        message => Results.Ok(message),
                        _ => result.Problem());
-            }).Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            }).Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
              .WithName("CheckDataFormSubmission")
             .WithTags("Employer")
                 .RequireAuthorization()

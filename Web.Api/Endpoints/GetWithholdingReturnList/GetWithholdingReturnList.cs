@@ -42,9 +42,9 @@ public class GetWithholdingReturnList : IEndpoint
         .RequireAuthorization()
         .WithName("WithHoldingListReturns")
         .WithTags("Returns")
-        .Produces(200)
-        .ProducesProblem(400)
-        .ProducesProblem(500)
+        .Produces(StatusCodes.Status200OK)
+        .ProducesProblem(StatusCodes.Status400BadRequest)
+        .ProducesProblem(StatusCodes.Status500InternalServerError)
         .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
         .MapToApiVersion(1);
     }

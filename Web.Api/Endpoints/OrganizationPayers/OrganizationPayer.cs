@@ -52,9 +52,9 @@ namespace Web.Api.Endpoints.OrganizationPayers
             .RequireAuthorization()
             .WithName("ApproveTaxAgentRegistration")
             .WithTags("OrganizationPayers")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(apiVersionSet)
             .MapToApiVersion(1);
 
@@ -73,9 +73,9 @@ namespace Web.Api.Endpoints.OrganizationPayers
             .RequireAuthorization()
             .WithName("DisApproveTaxAgentRegistration")
             .WithTags("OrganizationPayers")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(apiVersionSet)
             .MapToApiVersion(1);
         }

@@ -37,9 +37,9 @@ namespace Web.Api.Endpoints.SummaryOfMonthScheduleByMonth
                 })
                 .WithName("SummaryOfMonthScheduleByMonth")
                 .WithTags("AdminReturns")
-                .Produces(200)
-                .ProducesProblem(400)
-                .ProducesProblem(500)
+                .Produces(StatusCodes.Status200OK)
+                .ProducesProblem(StatusCodes.Status400BadRequest)
+                .ProducesProblem(StatusCodes.Status500InternalServerError)
                 .RequireAuthorization()
                 .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
                 .MapToApiVersion(1);

@@ -28,8 +28,8 @@ namespace Web.Api.Endpoints.Users
                 .WithTags("Users")
                 .WithName("ChangePassword")
                 .Produces<MessageClass>()
-                .ProducesProblem(400)
-                .ProducesProblem(500)
+                .ProducesProblem(StatusCodes.Status400BadRequest)
+                .ProducesProblem(StatusCodes.Status500InternalServerError)
                 .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
                 .HasApiVersion(1)
                 .MapToApiVersion(1);

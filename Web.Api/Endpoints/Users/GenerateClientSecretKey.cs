@@ -22,8 +22,8 @@ internal sealed class GenerateClientSecretKey : IEndpoint
             .WithTags("Users")
             .WithName("GenerateClientSecretKey")
             .Produces<MessageClass>()
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .HasApiVersion(1)
             .MapToApiVersion(1); ;

@@ -29,8 +29,8 @@ namespace Web.Api.Endpoints.Users
                .WithName("ComputeDirectAssessmentTax")
                .WithTags("Assessment")
                .Produces<Response<TaxComputeResponseDto>>()
-               .ProducesProblem(400)
-               .ProducesProblem(500)
+               .ProducesProblem(StatusCodes.Status400BadRequest)
+               .ProducesProblem(StatusCodes.Status500InternalServerError)
                .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
                .HasApiVersion(1)
                .MapToApiVersion(1);

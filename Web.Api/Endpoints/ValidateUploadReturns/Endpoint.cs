@@ -29,9 +29,9 @@ public sealed class Endpoint : IEndpoint
         })
         .WithTags("Assessment")
         .WithName("ValidateUploadReturns")
-        .Produces(200)
-        .ProducesProblem(400)
-        .ProducesProblem(500)
+        .Produces(StatusCodes.Status200OK)
+        .ProducesProblem(StatusCodes.Status400BadRequest)
+        .ProducesProblem(StatusCodes.Status500InternalServerError)
         .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
         .MapToApiVersion(1)
         .RequireAuthorization();

@@ -38,9 +38,9 @@ public sealed class GetSourceDataByReturnType : IEndpoint
             })
             .WithTags("Assessment")
             .WithName("GetSourceDataByReturnType")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1)
             .RequireAuthorization();

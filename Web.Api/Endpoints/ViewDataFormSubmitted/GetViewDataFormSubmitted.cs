@@ -42,9 +42,9 @@ public class GetViewDataFormSubmitted : IEndpoint
             })
             .WithTags("Returns")
             .WithName("ViewDataFormSubmitted")
-            .Produces(200)
-            .ProducesProblem(400)
-            .ProducesProblem(500)
+            .Produces(StatusCodes.Status200OK)
+            .ProducesProblem(StatusCodes.Status400BadRequest)
+            .ProducesProblem(StatusCodes.Status500InternalServerError)
             .WithApiVersionSet(app.NewApiVersionSet().HasApiVersion(1).Build())
             .MapToApiVersion(1)
             .RequireAuthorization();

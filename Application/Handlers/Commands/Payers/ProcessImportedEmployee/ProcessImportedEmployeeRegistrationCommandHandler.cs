@@ -10,6 +10,7 @@ using Application.Helper;
 using Domain.Application.Entities.Employee;
 using Domain.Application.Entities.Users;
 using ErrorOr;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -103,7 +104,7 @@ internal sealed class ProcessImportedEmployeeRegistrationCommandHandler : IComma
             OtherName = row.Text("OtherName"),
             PhoneNumber = row.Text("PhoneNumber"),
             StaffEmail = row.Text("StaffEmail"),
-            StatusCode = 400,
+            StatusCode = StatusCodes.Status400BadRequest,
             CreatedBy = employer.Email
         };
         if (failure.Surname is null || failure.FirstName is null || failure.StaffEmail is null)
@@ -120,7 +121,7 @@ internal sealed class ProcessImportedEmployeeRegistrationCommandHandler : IComma
         var existing = await _userManager.FindByEmailAsync(failure.StaffEmail);
         if (existing is not null)
         {
-            failure.StatusCode = 409;
+            failure.StatusCode = StatusCodes.Status409Conflict;
             failure.StatusMessage = "The staff email is already registered";
             failure.ReturnedSurname = existing.LastName;
             failure.ReturnedFirstName = existing.FirstName;
