@@ -171,7 +171,7 @@ public sealed class ExcelUtility(IUnitOfWork unitOfWork) : IExcelUtility
         return ReadWorkbook(stream, sFileExtension);
     }
 
-    public DataSet ConvertExcelImportToDataDataSet(string excelPath, string sFileExtension) =>
+    public DataSet ConvertExcelImportToDataSet(string excelPath, string sFileExtension) =>
         ConvertImportFromExcelToDataSet(excelPath, sFileExtension);
 
     public string GetContentType(string path) =>

@@ -26,7 +26,7 @@ public interface IExcelUtility
 
     DataSet ConvertImportFromExcelToDataSet(string excelPath, string sFileExtension);
 
-    DataSet ConvertExcelImportToDataDataSet(string excelPath, string sFileExtension);
+    DataSet ConvertExcelImportToDataSet(string excelPath, string sFileExtension);
 
     string GetContentType(string path);
 
